@@ -1,0 +1,4 @@
+namespace VALRELIO.Workflow.ProcessInstances.Actions
+{
+    public delegate void ExecuteRecover(NodeInstanceAction action);
+}

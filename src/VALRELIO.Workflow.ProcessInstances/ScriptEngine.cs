@@ -1,0 +1,386 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALRELIO.Workflow.Process;
+using VALRELIO.Workflow.Scripts;
+using VALRELIO.Workflow.Common;
+using VALRELIO.Workflow.Common.Context;
+using VALRELIO.Runtime.Scripts;
+using VALRELIO.Runtime.Biz.Service;
+using VALRELIO.Workflow.Tasks;
+using VALRELIO.Runtime.Common.Logging;
+using VALRELIO.Runtime.DataObject.Entity;
+using VALRELIO.Runtime.Biz.Query;
+
+namespace VALRELIO.Workflow.ProcessInstances
+{
+    public class ScriptEngine
+    {
+        private IScriptContext context = null;
+
+        private NodeInstance _nodeInstance;
+        public NodeInstance NodeInstance
+        {
+            get { return _nodeInstance; }
+            set { _nodeInstance = value; }
+        }
+
+        private string _script;
+
+        private Dictionary<string, string> _entities = new Dictionary<string, string>();
+
+        private void DoLoadActionParameter(Dictionary<string, object> parameters)
+        {
+            WorkflowContextManager.ManagedContext.GetData(parameters, true);
+            WorkflowContextManager.ManagedContext.CurrentContext.GetData(parameters, true);
+        }
+
+        private void DoTaskVariableToParameter(Task task, Dictionary<string, object> parameters)
+        {
+            for (int j = 0; j < task.Variables.Count; j++)
+            {
+                parameters.Add(task.Variables[j].Name, task.Variables[j].GetValue());
+            }
+        }
+
+        private long GetLongByString(string str)
+        {
+            if(string.IsNullOrEmpty(str))
+            {
+                return 0;
+            }
+            try
+            {
+                return long.Parse(str);
+            }
+            catch 
+            {
+                return 0;
+            }
+
+        }
+
+        private void DoTaskToParameter(Task task, Dictionary<string, object> parameters)
+        {
+            DoChangeValue(parameters,"task",task);
+            DoTaskVariableToParameter(task, parameters);
+
+            if (parameters.ContainsKey("nodeTask"))
+            { }
+            else
+                parameters.Add("nodeTask", task);
+
+            if (parameters.ContainsKey("result"))
+            { }
+            else
+                parameters.Add("result", task.Result);
+
+            if (parameters.ContainsKey("remark"))
+            { }
+            else
+                parameters.Add("remark", task.Remark);
+
+            if (string.IsNullOrEmpty(task.Data1))
+            {
+                return;
+            }
+
+            DoChangeValue(parameters,"data", task.Data1);
+            DoChangeValue(parameters,"data1", task.Data1);
+            DoChangeValue(parameters,"data2", task.Data2);
+            DoChangeValue(parameters,"longData1", this.GetLongByString(task.Data1));
+            DoChangeValue(parameters,"longData2", this.GetLongByString(task.Data2));
+        }
+
+        private void DoLoadTaskParameter(Dictionary<string, object> parameters)
+        {
+            if (this._nodeInstance is UnitInstance)
+            {
+                UnitInstance unitInstance = (UnitInstance)this._nodeInstance;
+
+                DoTaskToParameter(unitInstance.Task, parameters);
+                DoTaskVariableToParameter(unitInstance.ProcessInstance.Task, parameters);
+            }
+            else if (this._nodeInstance is ProcessInstance)
+            {
+                DoTaskToParameter(((ProcessInstance)this._nodeInstance).Task, parameters);
+            }
+
+        }
+
+        private void DoChangeValue(Dictionary<string, object> parameters, string name, object value)
+        {
+            if (parameters.ContainsKey(name))
+               parameters.Remove(name);
+            parameters.Add(name, value);
+        }
+
+        private void DoLoadSelfParameter(Dictionary<string, object> parameters)
+        {
+            if (this._nodeInstance is UnitInstance)
+            {
+                DoChangeValue(parameters, "nodeInstance", _nodeInstance);
+                DoChangeValue(parameters, "ni", _nodeInstance);
+
+                DoChangeValue(parameters, "unitInstance", _nodeInstance);
+                DoChangeValue(parameters, "ui", _nodeInstance);
+                DoChangeValue(parameters, "unit", _nodeInstance.Node);
+
+                DoChangeValue(parameters, "processInstance", _nodeInstance.ProcessInstance);
+
+                DoChangeValue(parameters, "pi", _nodeInstance.ProcessInstance);
+                DoChangeValue(parameters, "process", _nodeInstance.Process);
+            }
+            else if (this._nodeInstance is ProcessInstance)
+            {
+                DoChangeValue(parameters, "processInstance", _nodeInstance);
+                DoChangeValue(parameters, "process", _nodeInstance.Process);
+            }
+        }
+
+        private void DoLoadMultiInstanceParameter(Dictionary<string, object> parameters)
+        {
+            MultiInstanceObject miObjct = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("%s.MIObjct", this.NodeInstance.Node.FullCode), true);
+            if (miObjct == null)
+                return;
+
+            if (parameters.ContainsKey("MultiInstanceObject"))
+            { }
+            else
+                parameters.Add("MultiInstanceObject", miObjct);
+
+            if (string.IsNullOrEmpty(miObjct.DataObjectKey))
+                return;
+
+            if (parameters.ContainsKey(miObjct.DataObjectKey))
+            { }
+            else
+                parameters.Add(miObjct.DataObjectKey, miObjct.DataObject);
+        }
+
+        private Task DoGetTask()
+        {
+            Task task;
+
+            var instance = this.NodeInstance;
+            if (instance is ITaskSupport)
+            {
+                task = ((ITaskSupport)instance).Task;
+            }
+            else
+            {
+                task = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<Task>("task",true);
+            }
+
+            return task;
+        }
+
+        private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<ScriptEngine>();
+        private IEntity DoLoadEntity(string name, string id,string key)
+        {
+            var _time = logger.BeginWriteTraceLog(LogLevel.Middle, m => m("工作流内部获取实体-开始：[{0}],[{1}]", name, id));
+
+            var service = (IBaseEntityService)ServiceFactory.GetService(name);
+            var entity = service.GetEntity(long.Parse(id));
+
+            logger.EndWriteTraceLog(_time, LogLevel.Middle, m => m("工作流内部获取实体-结束：[{0}],[{1}]", name, id));
+            WorkflowContextManager.ManagedContext.Set(key, entity);
+
+            return entity;
+        }
+
+        private void DoLoadEntityParameter2(Dictionary<string, object> parameters,string name, string id)
+        {
+            string name1 = StringUtils.GetNameOnly(name);
+            string namex = string.Format("{0}.{1}",name1,id);
+
+            if (parameters.ContainsKey(name1))
+                return ;
+
+            if (parameters.ContainsKey(namex))
+            {
+                parameters.Add(name1, parameters[namex]);
+                return  ;
+            }
+
+            if (parameters.ContainsKey(name))
+            {
+                parameters.Add(namex, parameters[name]);
+                parameters.Add(name1, parameters[name]);
+                return  ;
+            }
+
+            if (_script.Contains(name1 + "."))
+            {
+                var entity = DoLoadEntity(name, id, namex);
+                parameters.Add(name1, entity);
+                parameters.Add(namex, entity);
+                parameters.Add(name, parameters[namex]);
+
+                return ;
+            }
+
+            if (!_entities.ContainsKey(name1))
+                _entities.Add(name1, string.Format("{0}={1}", name, id));
+        }
+
+        private void DoLoadEntityParameter3(Dictionary<string, object> parameters, string key1, string data1,string key2, string data2)
+        {
+            if (string.IsNullOrEmpty(key1) || string.IsNullOrEmpty(data1))
+            { }
+            else
+            {
+                DoLoadEntityParameter2(parameters,key1, data1);
+                
+            }
+
+            if (string.IsNullOrEmpty(key2) || string.IsNullOrEmpty(data2))
+            { }
+            else
+            {
+                DoLoadEntityParameter2(parameters,key2, data2);
+                
+            }
+        }
+
+        private void DoLoadEntityParameterByTask(Dictionary<string,object> parameters, Task task)
+        {
+            DoLoadEntityParameter3(parameters, task.Key1, task.Data1, task.Key2, task.Data2);
+        }
+
+        private void DoLoadEntityParameter(Dictionary<string, object> parameters)
+        {
+            var task = DoGetTask();
+            DoLoadEntityParameterByTask(parameters, task);
+
+            task = task.Parent;
+            while (task != null)
+            {
+                DoLoadEntityParameterByTask(parameters, task);
+                task = task.Parent;
+            }
+        }
+
+        private IScriptContext DoCreateScriptContext()
+        {
+          Dictionary<string, object> parameters = new Dictionary<string, object>();
+          DoLoadActionParameter(parameters);
+          DoLoadTaskParameter(parameters);
+          DoLoadSelfParameter(parameters);
+          DoLoadEntityParameter(parameters);
+          DoLoadMultiInstanceParameter(parameters);
+
+          var result = VALRELIO.Workflow.Scripts.ScriptEngine.CreateScriptContext(parameters); 
+          return result;
+        }
+
+
+
+
+        private void DoLoadEntityByValue(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return ;
+
+            string[] items = value.Split('=');
+
+            string name = StringUtils.GetNameOnly(items[0]);
+            string key = string.Format("{0}.{1}", name, items[1]);
+
+            if (this.context.ContainsParameter(name))
+                return ;
+
+            IEntity entity = WorkflowContextManager.ManagedContext.TryGetT<IEntity>(key, false);
+
+            if (entity == null)
+                entity = this.DoLoadEntity(items[0], items[1], key);
+
+            this.context.SetParameter(name, entity);
+
+        }
+
+        private void DoLoadEntities()
+        {
+            string success = null;
+
+            foreach (KeyValuePair<string, string> pair in this._entities)
+            {
+                if (!_script.Contains(pair.Key))
+                    continue;
+
+                this.DoLoadEntityByValue(pair.Value);
+
+                if (!string.IsNullOrEmpty(success))
+                    success = success + "," + pair.Key;
+                else
+                    success = pair.Key;
+            }
+
+            if(string.IsNullOrEmpty(success))
+            {
+                return ;
+            }
+
+            string[] successs;
+            if (success.Contains(','))
+            {
+                successs = success.Split(',');
+                for (int idx = 0; idx < successs.Length; idx++)
+                {
+                    this._entities.Remove(successs[idx]);
+                }
+            }
+            else
+            {
+                this._entities.Remove(success);
+            }
+        }
+
+        private IScriptContext Context
+        {
+            get
+            {
+                if (this.context == null)
+                    this.context = this.DoCreateScriptContext();
+                else
+                {
+                    if (this._entities.Count == 0)
+                    {
+
+                    }
+                    else
+                    {
+                        this.DoLoadEntities();
+                    }
+                }
+
+                return this.context;
+            }
+        }
+
+        public T RunScript<T>(string script)
+        {
+            if (string.IsNullOrEmpty(script))
+                return default(T);
+
+            this._script = script;
+
+            var result =  VALRELIO.Workflow.Scripts.ScriptEngine.RunScript2<T>(script, this.Context);
+            return result;
+        }
+
+        public bool RunScriptByBool(string script)
+        {
+            if (string.IsNullOrEmpty(script))
+                return true;
+
+            if (script.ToLower().Equals("true"))
+                return true;
+
+            if (script.ToLower().Equals("false"))
+                return false  ;
+
+            return this.RunScript<bool>(script);
+        }
+    }
+}

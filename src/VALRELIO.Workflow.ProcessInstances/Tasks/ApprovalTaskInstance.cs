@@ -1,0 +1,16 @@
+using VALRELIO.Workflow.Process.Tasks;
+
+
+namespace VALRELIO.Workflow.ProcessInstances.Tasks
+{
+    public class ApprovalTaskInstance : UserTaskInstance
+    {
+        public VALRELIO.Workflow.Process.Tasks.ApprovalTask UserTask
+        {
+            get
+            {
+                return (ApprovalTask)Unit;
+            }
+        }
+    }
+}

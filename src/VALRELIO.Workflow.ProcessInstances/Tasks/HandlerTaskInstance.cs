@@ -1,0 +1,10 @@
+using VALRELIO.Workflow.Process.Tasks;
+
+
+namespace VALRELIO.Workflow.ProcessInstances.Tasks
+{
+    public class HandlerTaskInstance : TaskUnitInstance
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using VALRELIO.Workflow.Process.Tasks;
+
+namespace VALRELIO.Workflow.ProcessInstances.Tasks
+{
+    public class ScriptTaskInstance : TaskUnitInstance
+    {
+
+    }
+}

@@ -1,0 +1,14 @@
+using VALRELIO.Runtime.Common.Exceptions;
+using VALRELIO.Runtime.DataObject.Entity;
+using VALRELIO.Runtime.Biz.Service;
+using VALRELIO.Runtime.Biz.Context;
+using VALRELIO.Workflow.ProcessInstances.Actions;
+using VALRELIO.Workflow.Process.Tasks;
+
+namespace VALRELIO.Workflow.ProcessInstances.Tasks
+{
+    public class ServiceTaskInstance : TaskUnitInstance
+    {
+
+    }
+}

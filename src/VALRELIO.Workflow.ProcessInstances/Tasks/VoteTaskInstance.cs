@@ -1,0 +1,15 @@
+using VALRELIO.Workflow.Process.Tasks;
+
+namespace VALRELIO.Workflow.ProcessInstances.Tasks
+{
+    public class VoteTaskInstance : UserTaskInstance
+    {
+        public VALRELIO.Workflow.Process.Tasks.VoteTask VoteTask
+        {
+            get
+            {
+                return (VoteTask)Unit;
+            }
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using VALRELIO.Workflow.ProcessInstances;
+using VALRELIO.Workflow.TaskEngines;
+using VALRELIO.Workflow.Tasks;
+using VALRELIO.Workflow.Process.Rules;
+using VALRELIO.Workflow.Common;
+using VALRELIO.Workflow.Process;
+
+namespace VALRELIO.Workflow.ProcessInstances.Handlers
+{
+    public class StartRuleHandlerInstance2 : HandlerInstance
+    {
+        public StartRuleHandlerInstance2()
+        {
+            _actions.Add("advanceQuery");
+        }
+        
+
+        private TaskControlItem DoPredefined2(Unit unit)
+        {
+            Task pTask = this.ProcessInstance.Task;
+            UnitInstance ui = this.ProcessInstance.CreateUnitInstance(unit, null);
+            Task task = ((ITaskSupport)ui).Task;
+
+            task.Parent = pTask;
+            task.Type = pTask.Type;
+            Task pre = pTask.Children[pTask.Children.Count - 1];
+
+            task.AddPervTask(pre);
+            return DoPredefined3(ui);
+        }
+
+
+        private TaskControlItem DoPredefined3(UnitInstance ui)
+        {
+            object obj = ui.Signal("prophet", null);
+
+            return (TaskControlItem)obj;
+        }
+
+        private void DoPredefined(StartRule rule)
+        {
+            for (int i = 0; i < rule.Predefined.Units.Count; i++)
+            {
+                Unit unit = rule.Predefined.Units[i];
+                TaskControlItem item1 = TaskControl.TryGetNextByUnit(unit.FullCode);
+                if (item1 != null)
+                {
+                    continue;
+                }
+                else if (unit is ITaskRuleSupport)
+                {
+                    TaskControlItem item3 = DoPredefined2(unit);
+                    if (item3 != null)
+                    {
+                        TaskControl.Predefineds.Add(item3);
+                    }
+                }
+            }
+        }
+
+
+        protected override void DoQuerying()
+        {
+            StartRule rule = (StartRule)base.Context.TryGetT<StartRule>("startRule", false);
+
+            if (rule == null)
+            {
+                return;
+            }
+
+            if (rule.Predefined.Enabled2)
+            {
+                DoPredefined(rule);
+            }
+        }
+
+        protected override void DoDoing()
+        {
+        }
+    }
+}
