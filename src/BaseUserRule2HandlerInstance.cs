@@ -4,6 +4,7 @@ using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Common.Actions;
+using VALRELIO.Workflow.ProcessInstances.Handlers;
 
 namespace VALRELIO.Workflow.ProcessInstances
 {

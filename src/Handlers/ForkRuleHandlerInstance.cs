@@ -1,4 +1,3 @@
-using VALRELIO.Runtime.DataObject;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Process.Gatewaies;
 using VALRELIO.Workflow.TaskEngines;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using VALRELIO.Runtime.Common;
 using VALRELIO.Workflow.Tasks;
-using VALRELIO.Workflow.ProcessRepositorys;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Handlers;
 using VALRELIO.Workflow.Process.Common;

@@ -1,5 +1,4 @@
 using System;
-using VALRELIO.Runtime.DataObject;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.Process.Common;

@@ -1,12 +1,10 @@
 using System.Web;
 using System.Collections.Generic;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.DataObject;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Process.Common;
-using VALRELIO.Workflow.Process.Connections;
 using VALRELIO.Workflow.Process.Handlers;
 using VALRELIO.Runtime.Biz.Service;
 using VALRELIO.Workflow.TaskEngines;

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.TaskEngines;
-using VALRELIO.Workflow.ProcessInstances.Message;
 using VALRELIO.Workflow.ProcessInstances.Actions;
-using VALRELIO.Workflow.Process.Conditions;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Rules;
-using VALRELIO.Workflow.ProcessRepositorys;
 using VALRELIO.Workflow.Process.Actions;
 
 using VALRELIO.Workflow.Process.Handlers;

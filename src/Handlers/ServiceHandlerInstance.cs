@@ -4,7 +4,6 @@ using System.Web;
 using System.Collections.Generic;
 using System.Text;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.DataObject;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Process.Common;

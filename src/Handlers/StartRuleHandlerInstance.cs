@@ -1,10 +1,8 @@
 using System;
 using VALRELIO.Runtime.Biz.Service;
-using VALRELIO.Runtime.DataObject;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Common;
 using VALRELIO.Workflow.Process.Rules;
-using VALRELIO.Workflow.Process.Attributes;
 using VALRELIO.Workflow.TaskEngines;
 using VALRELIO.Workflow.Tasks;
 

@@ -7,7 +7,6 @@ using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Process.Handlers;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Tasks;
-using VALRELIO.Workflow.ProcessRepositorys;
 
 using actions = VALRELIO.Workflow.Process.Actions.Action;
 

@@ -9,7 +9,6 @@ using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.Process.Handlers;
 using VALRELIO.Workflow.Process.Common;
-using VALRELIO.Workflow.ProcessRepositorys;
 
 using actions = VALRELIO.Workflow.Process.Actions.Action;
 

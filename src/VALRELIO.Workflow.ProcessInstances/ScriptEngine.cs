@@ -5,12 +5,10 @@ using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Scripts;
 using VALRELIO.Workflow.Common;
 using VALRELIO.Workflow.Common.Context;
-using VALRELIO.Runtime.Scripts;
 using VALRELIO.Runtime.Biz.Service;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.DataObject.Entity;
-using VALRELIO.Runtime.Biz.Query;
 
 namespace VALRELIO.Workflow.ProcessInstances
 {

@@ -3,7 +3,6 @@ using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.ProcessInstances.Actions;
 using VALRELIO.Workflow.Process.Common;
-using VALRELIO.Workflow.Tasks.Actions;
 
 namespace VALRELIO.Workflow.ProcessInstances
 {

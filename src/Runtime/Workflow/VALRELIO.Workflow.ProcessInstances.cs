@@ -1,21 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using VALRELIO.Runtime.Serialization;
 using VALRELIO.Workflow.Common;
 using VALRELIO.Workflow.Scripts;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Process.Common;
 using VALRELIO.Workflow.Common.Actions;
-using VALRELIO.Workflow.Common.Actions.Results;
 using VALRELIO.Workflow.Process.Activities;
 using VALRELIO.Workflow.Process.Events;
 using VALRELIO.Workflow.Process.Gatewaies;
 using VALRELIO.Workflow.Process.Handlers;
 using VALRELIO.Workflow.Process.Tasks;
-using VALRELIO.Runtime.Service.BAL;
 using VALRELIO.Workflow.Tasks;
-using VALRELIO.Workflow.Exceptions;
 using VALRELIO.Workflow.ProcessInstances.Events;
 using VALRELIO.Workflow.ProcessInstances.Tasks;
 using VALRELIO.Workflow.ProcessInstances.Actions;
@@ -23,7 +19,6 @@ using VALRELIO.Workflow.ProcessInstances.Gatewaies;
 using VALRELIO.Workflow.ProcessInstances.Activities;
 using VALRELIO.Workflow.ProcessInstances.Handlers;
 using VALRELIO.Workflow.TaskEngines;
-using VALRELIO.Workflow.ProcessEngines;
 
 namespace VALRELIO.Workflow.ProcessInstances
 {

@@ -5,6 +5,8 @@ using VALRELIO.Workflow.Tasks;
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers
 {
+    using Tasks = VALRELIO.Workflow.Tasks;
+
     /// <summary>
     /// AdvanceRuleHandlerInstance。
     /// <para>完成:2014.12.19</para>

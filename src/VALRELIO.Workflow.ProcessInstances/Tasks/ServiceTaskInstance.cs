@@ -1,7 +1,5 @@
-using VALRELIO.Runtime.Common.Exceptions;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Biz.Service;
-using VALRELIO.Runtime.Biz.Context;
 using VALRELIO.Workflow.ProcessInstances.Actions;
 using VALRELIO.Workflow.Process.Tasks;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VALRELIO.Workflow.ProcessInstances.Actions;
 using VALRELIO.Workflow.TaskEngines;
 using VALRELIO.Workflow.Process.Tasks;
-using VALRELIO.Runtime.Common.Exceptions;
 
 namespace VALRELIO.Workflow.ProcessInstances.Tasks
 {

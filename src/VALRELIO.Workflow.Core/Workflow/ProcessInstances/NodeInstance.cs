@@ -1,7 +1,6 @@
 namespace VALRELIO.Workflow.ProcessInstances
 {
     using System.Collections.Generic;
-    using VALRELIO.Runtime.Serialization;
     using VALRELIO.Workflow.Common.Actions;
     using VALRELIO.Workflow.Common.Context;
     using VALRELIO.Workflow.ProcessInstances.Actions;

@@ -5,7 +5,6 @@ using VALRELIO.Workflow.Common;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.TaskEngines;
 using VALRELIO.Workflow.Tasks;
-using VALRELIO.Runtime.Common.IDAlloter;
 
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers

@@ -5,7 +5,6 @@ using VALRELIO.Workflow.Process.Rules;
 
 using VALRELIO.Workflow.Common;
 using VALRELIO.Workflow.Common.Context;
-using VALRELIO.Workflow.Common.Log;
 
 using VALRELIO.Workflow.TaskEngines;
 using VALRELIO.Workflow.Tasks;

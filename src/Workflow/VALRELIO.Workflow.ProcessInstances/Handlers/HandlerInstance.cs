@@ -7,6 +7,8 @@ using VALRELIO.Workflow.TaskEngines;
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers
 {
+    using Tasks = VALRELIO.Workflow.Tasks;
+
 	/// <summary>
 	/// HandlerInstance。
 	/// <para>完成:2015.03.08</para>

@@ -9,6 +9,8 @@ using VALRELIO.Workflow.Tasks;
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers
 {
+    using Tasks = VALRELIO.Workflow.Tasks;
+
 	/// <summary>
 	/// RuleHandlerInstance。
 	/// <para>完成:2014.12.03</para>

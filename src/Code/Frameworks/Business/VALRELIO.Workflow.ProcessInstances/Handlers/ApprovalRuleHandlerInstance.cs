@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using VALRELIO.Workflow.Process.Handlers;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Process.Actions;
-using VALRELIO.Workflow.Runtime;
 using VALRELIO.Workflow.Process.Common;
-using VALRELIO.Workflow.Common.Expression;
 using VALRELIO.Workflow.Common;
 
 using VALRELIO.Runtime.Serialization.Json;

@@ -5,19 +5,13 @@ using System.Linq;
 
 using VALRELIO.Workflow.Process.Rules;
 
-using VALRELIO.Workflow.Process.Conditions;
-using VALRELIO.Workflow.Runtime;
-using VALRELIO.Workflow.Conditions.Logic;
 
 
 
 
 
-using VALRELIO.Workflow.Expression;
-using VALRELIO.Workflow.Common.Expression;
 
 using VALRELIO.Workflow.Common;
-using VALRELIO.Runtime.DataObject.Json;
 
 
 using Task = VALRELIO.Workflow.Tasks.Task;

@@ -6,9 +6,7 @@ using VALRELIO.Workflow.Common.Actions;
 using Task = VALRELIO.Workflow.Tasks.Task;
 using VALRELIO.Workflow.Tasks;
 using VALRELIO.Workflow.Process;
-using VALRELIO.Workflow.Common.Expression;
 using VALRELIO.Workflow.Common;
-using VALRELIO.Workflow.Runtime;
 using VALRELIO.Workflow.Process.Common;
 
 

@@ -9,6 +9,8 @@ using VALRELIO.Workflow.Common;
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers
 {
+    using Tasks = VALRELIO.Workflow.Tasks;
+
     public class CCRuleHandlerInstance : BaseUserRuleHandlerInstance
     {
         public CCRuleHandlerInstance() : base()

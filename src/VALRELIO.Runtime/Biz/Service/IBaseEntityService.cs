@@ -1,0 +1,9 @@
+using VALRELIO.Runtime.DataObject.Entity;
+
+namespace VALRELIO.Runtime.Biz.Service
+{
+    public interface IBaseEntityService
+    {
+        IEntity GetEntity(long id);
+    }
+}

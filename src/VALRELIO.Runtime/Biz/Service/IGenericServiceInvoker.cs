@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.Biz.Service
+{
+    public interface IGenericServiceInvoker
+    {
+        object Invoke(string methodName, object[] args);
+    }
+}

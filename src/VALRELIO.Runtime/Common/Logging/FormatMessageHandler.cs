@@ -1,0 +1,4 @@
+namespace VALRELIO.Runtime.Common.Logging
+{
+    public delegate string FormatMessageHandler(string format, params object[] args);
+}

@@ -1,0 +1,9 @@
+namespace VALRELIO.Runtime.Common.Logging
+{
+    public enum LogLevel
+    {
+        Low,
+        Middle,
+        High
+    }
+}

@@ -1,0 +1,6 @@
+namespace VALRELIO.Workflow.Common.Actions
+{
+    public interface IHandler
+    {
+    }
+}

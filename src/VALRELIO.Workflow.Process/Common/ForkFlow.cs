@@ -1,0 +1,7 @@
+namespace VALRELIO.Workflow.Process.Common
+{
+    public class ForkFlow
+    {
+        public Unit Unit { get; set; }
+    }
+}

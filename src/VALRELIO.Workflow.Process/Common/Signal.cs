@@ -1,0 +1,7 @@
+namespace VALRELIO.Workflow.Process.Common
+{
+    public class Signal
+    {
+        public string Name { get; set; } = "";
+    }
+}

@@ -1,0 +1,6 @@
+namespace VALRELIO.Workflow.Process.Events
+{
+    public class StartEvent : Unit
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace VALRELIO.Workflow.Process.Gatewaies
+{
+    public class ComplexGateway : Gateway
+    {
+    }
+}

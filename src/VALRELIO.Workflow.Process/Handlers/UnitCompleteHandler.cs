@@ -1,0 +1,8 @@
+using VALRELIO.Workflow.Common.Actions;
+
+namespace VALRELIO.Workflow.Process.Handlers
+{
+    public class UnitCompleteHandler : IHandler
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace VALRELIO.Workflow.Process.Handlers
+{
+    public class VoteRuleHandler : RuleHandler
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using VALRELIO.Workflow.Process.Handlers;
+
+namespace VALRELIO.Workflow.Process
+{
+    public interface ITaskRuleSupport
+    {
+        RuleHandler GetTaskRuleHandler();
+    }
+}

@@ -1,0 +1,6 @@
+namespace VALRELIO.Workflow.Process.Rules
+{
+    public class NoticeRule : BaseUserRule
+    {
+    }
+}

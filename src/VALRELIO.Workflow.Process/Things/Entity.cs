@@ -1,0 +1,10 @@
+namespace VALRELIO.Workflow.Process.Things
+{
+    /// <summary>
+    /// The business entity a node refers to.
+    /// </summary>
+    public class Entity
+    {
+        public string Ref { get; set; } = "";
+    }
+}

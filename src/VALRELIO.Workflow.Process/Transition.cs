@@ -1,0 +1,6 @@
+namespace VALRELIO.Workflow.Process
+{
+    public class Transition : Node
+    {
+    }
+}
