@@ -37,7 +37,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             for (int j = 0; j < task.Variables.Count; j++)
             {
-                parameters.Add(task.Variables[j].Name, task.Variables[j].GetValue());
+                DoChangeValue(parameters, task.Variables[j].Name, task.Variables[j].GetValue());
             }
         }
 
@@ -102,6 +102,10 @@ namespace VALRELIO.Workflow.ProcessInstances
             else if (this._nodeInstance is ProcessInstance)
             {
                 DoTaskToParameter(((ProcessInstance)this._nodeInstance).Task, parameters);
+            }
+            else if (this._nodeInstance is TransitionInstance)
+            {
+                DoTaskVariableToParameter(this._nodeInstance.ProcessInstance.Task, parameters);
             }
 
         }

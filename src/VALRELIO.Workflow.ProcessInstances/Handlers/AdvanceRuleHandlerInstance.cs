@@ -125,6 +125,20 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             else
                 return;
 
+            if (NodeTaskControlItem == null)
+            {//没有预览的推进，直接按规则检查
+                CheckRule(r);
+                if (r.WaitParallel && !UnitInstance.ParallelInActive)
+                {
+                    Context.Set("toNodes", new List<Node>());//不能正常推进
+                    return;
+                }
+                if (UnitInstance.Task.CanAdvanceTo)
+                    LoadToNodes();
+                Context.Set("joinParallel", r.JoinParallel);
+                Context.Set("cancelParallel", r.CancelParallel);
+                return;
+            }
             Context.Set("waitParallel", NodeTaskControlItem.WaitParallel);
             Context.Set("joinParallel", NodeTaskControlItem.JoinParallel);
             Context.Set("cancelParallel", NodeTaskControlItem.CancelParallel);
