@@ -70,7 +70,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         {
             mio.ToTask(Task);
             mio.ToTask(NodeTaskControlItem);
-            Context.Set(DoGetMultiInstanceKey(), mio);
+            Context.Parent.Set(DoGetMultiInstanceKey(), mio);
         }
 
         private string DoGetMultiInstanceKey()

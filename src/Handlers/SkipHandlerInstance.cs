@@ -31,6 +31,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 {
                     UnitInstance.AutoComplete = skip;
                     Context.Set("skip", skip);
+                    Context.Parent.Set("skip", skip);
                     NodeTaskControlItem.Executors.Clear();
                     NodeTaskControlItem.CC = null;
                     NodeTaskControlItem.Predefineds.Clear();//清空预设协办主送

@@ -24,7 +24,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         private TaskControlItem CreateTaskControlItem(TransRule rule)
         {
             TaskControlItem item = this.DoCreateNodeTaskControlItem();
-            item.SetPrevItem(this.NodeTaskControlItem);
+            item.SetPrevItem(this.NodeTaskControlItem ?? this.TaskControl);
             if (rule == null)
             {
                 item.Topics = this.DoGetDefaultTaskTopics();
@@ -81,7 +81,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private void DoDoingByTaskControl(TransRule rule)
         {
-            TaskControlItem item = this.NodeTaskControlItem.NextItems[0];
+            TaskControlItem item = (this.NodeTaskControlItem ?? this.TaskControl).NextItems[0];
 
             Task task = this.Context.GetT<Task>("task", false);
 

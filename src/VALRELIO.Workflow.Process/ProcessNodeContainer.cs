@@ -74,7 +74,7 @@ namespace VALRELIO.Workflow.Process
             for (int i = 0; i < Nodes.Count; i++)
             {
                 CatchEvent catcher = Nodes[i] as CatchEvent;
-                if (catcher != null && name.Equals(catcher.Catch))
+                if (catcher != null && catcher.AttachedTo == null && name.Equals(catcher.Catch))
                     result.Add(catcher);
             }
         }

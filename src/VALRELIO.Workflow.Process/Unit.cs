@@ -50,6 +50,17 @@ namespace VALRELIO.Workflow.Process
         }
 
         /// <summary>
+        /// The catch events of its container attached to this unit that catch the signal.
+        /// </summary>
+        public override void GetCatchers(string name, List<Node> result)
+        {
+            if (Container is ProcessNodeContainer container)
+                foreach (Node node in container.Nodes)
+                    if (node is Events.CatchEvent catcher && catcher.AttachedTo == this && name.Equals(catcher.Catch))
+                        result.Add(node);
+        }
+
+        /// <summary>
         /// The units from which this one is reached by walking the flows backwards (this excluded).
         /// </summary>
         protected List<Unit> DoGetUpstreamUnits()
@@ -89,21 +100,50 @@ namespace VALRELIO.Workflow.Process
         }
 
         /// <summary>
-        /// Collects the units passed on the way to this unit: every upstream unit when from is null or all is true,
-        /// otherwise the units on the paths from "from" (included) to this unit.
+        /// Collects the units passed on the way to this unit. With from: the units on the paths from "from" (included)
+        /// to this unit, or every upstream unit when all is true. Without from: the units of the same fork, i.e. the units
+        /// on the branches of the nearest fork (parallel or complex gateway) that this unit stands on, before the branches
+        /// meet: all of them when all is true (this unit included), else those upstream of this unit; none outside a fork.
         /// </summary>
         public void GetPassedUnits(Unit from, List<Unit> passed, bool all)
         {
             List<Unit> upstream = DoGetUpstreamUnits();
-            List<Unit> downstream = (from == null || all) ? null : from.DoGetDownstreamUnits();
+            List<Unit> scope = from == null ? DoGetForkBranches(upstream) : all ? null : from.DoGetDownstreamUnits();
+            if (from == null && all)
+                upstream = scope;
             for (int i = 0; i < upstream.Count; i++)
             {
                 Unit unit = upstream[i];
-                if (downstream != null && !downstream.Contains(unit))
+                if (scope != null && !scope.Contains(unit))
                     continue;
                 if (!passed.Contains(unit))
                     passed.Add(unit);
             }
+        }
+
+        private static bool IsFork(Unit unit)
+        {
+            return (unit is ParallelGateway || unit is ComplexGateway) && unit.OutputFlows.Count > 1;
+        }
+
+        /// <summary>
+        /// The units reached from exactly one branch of the nearest fork upstream for which this unit is one of them.
+        /// </summary>
+        private List<Unit> DoGetForkBranches(List<Unit> upstream)
+        {
+            for (int i = 0; i < upstream.Count; i++)
+            {
+                if (!IsFork(upstream[i]))
+                    continue;
+                Dictionary<Unit, int> reached = new Dictionary<Unit, int>();
+                foreach (SequenceFlow flow in upstream[i].OutputFlows)
+                    if (flow.Target != null)
+                        foreach (Unit unit in flow.Target.DoGetDownstreamUnits())
+                            reached[unit] = reached.TryGetValue(unit, out int n) ? n + 1 : 1;
+                if (reached.TryGetValue(this, out int count) && count == 1)
+                    return new List<Unit>(reached.Keys).FindAll(u => reached[u] == 1 && u != upstream[i]);
+            }
+            return new List<Unit>();
         }
 
         /// <summary>
@@ -115,8 +155,8 @@ namespace VALRELIO.Workflow.Process
             List<Unit> upstream = DoGetUpstreamUnits();
             for (int i = 0; i < upstream.Count; i++)
             {
-                Gateway gateway = upstream[i] as Gateway;
-                if (gateway == null)
+                Unit gateway = upstream[i];
+                if (!IsFork(gateway))
                     continue;
                 int branches = 0;
                 for (int j = 0; j < gateway.OutputFlows.Count; j++)

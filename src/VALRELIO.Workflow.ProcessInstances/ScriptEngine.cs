@@ -142,7 +142,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         private void DoLoadMultiInstanceParameter(Dictionary<string, object> parameters)
         {
-            MultiInstanceObject miObjct = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("%s.MIObjct", this.NodeInstance.Node.FullCode), true);
+            MultiInstanceObject miObjct = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", this.NodeInstance.Node.FullCode), true);
             if (miObjct == null)
                 return;
 
@@ -217,7 +217,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 var entity = DoLoadEntity(name, id, namex);
                 parameters.Add(name1, entity);
                 parameters.Add(namex, entity);
-                parameters.Add(name, parameters[namex]);
+                parameters[name] = parameters[namex];
 
                 return ;
             }
@@ -342,7 +342,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             get
             {
-                if (this.context == null)
+                if (this.context == null || !this.context.ContainsParameter("MultiInstanceObject") && WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", this.NodeInstance.Node.FullCode), true) != null)
                     this.context = this.DoCreateScriptContext();
                 else
                 {

@@ -474,6 +474,44 @@ namespace VALRELIO.Workflow.Tasks
         }
 
         /// <summary>
+        /// A copy of the whole task graph this task belongs to (same IDs, states, executors, variables, links and
+        /// tokens): a preview runs on it and leaves the real tasks as they are. Returns the copy of this task.
+        /// </summary>
+        public Task CopyGraph()
+        {
+            Task root = this;
+            while (root.Parent != null)
+                root = root.Parent;
+            Dictionary<Task, Task> map = new Dictionary<Task, Task>();
+            root.DoCopyTree(null, map);
+            foreach (var pair in map)
+            {
+                pair.Value.Prevs.AddRange(pair.Key.Prevs.ConvertAll(t => map[t]));
+                pair.Value.Nexts.AddRange(pair.Key.Nexts.ConvertAll(t => map[t]));
+                foreach (TaskToken token in pair.Key.Tokens)
+                    token.CopyTo(pair.Value, map);
+            }
+            return map[this];
+        }
+
+        private void DoCopyTree(Task parent, Dictionary<Task, Task> map)
+        {
+            Task copy = new Task(false);
+            CloneTo(copy, false);
+            copy.Result = Result;
+            copy.Remark = Remark;
+            copy.Tips.AddRange(Tips);
+            copy.Prophets.AddRange(Prophets);
+            if (IsParallel)
+                copy.Parent = parent;
+            else
+                copy.SetParentOnly(parent);
+            map[this] = copy;
+            foreach (Task child in Children)
+                child.DoCopyTree(copy, map);
+        }
+
+        /// <summary>
         /// Pushes the display attributes of this task to its parallel children.
         /// </summary>
         public void AppChangeToChildren()

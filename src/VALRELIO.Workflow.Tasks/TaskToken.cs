@@ -56,6 +56,15 @@ namespace VALRELIO.Workflow.Tasks
         /// <summary>
         /// The task the token started consumes it: FromTask becomes one of its predecessors.
         /// </summary>
+        internal void CopyTo(Task task, Dictionary<Task, Task> map)
+        {
+            TaskToken copy = new TaskToken(false) { ID = ID, Owner = Owner, Active = Active };
+            copy.FromTask = FromTask == null ? null : map[FromTask];
+            copy.Consumer = Consumer == null ? null : map[Consumer];
+            copy.Variables.AddRange(Variables);
+            copy.Task = task;
+        }
+
         public void Consume(Task consumer)
         {
             Consumer = consumer;

@@ -663,13 +663,14 @@ namespace VALRELIO.Workflow.ProcessInstances
 
             Task child;
             for (int i = 0; i < task.Children.Count; i++)
+            for (int j = 0; j < task.Children[i].Children.Count; j++) // child processes hang under the parent's unit tasks
             {
-                child = task.Children[i];
+                child = task.Children[i].Children[j];
                 if (child.Kind == TaskKind.Normal)
                 {
                     if (child == this.Task)
                         continue;
-                    DoLoadChildProcessInstance2(child);
+                    instance.DoLoadChildProcessInstance2(child);
                 }
             }
         }

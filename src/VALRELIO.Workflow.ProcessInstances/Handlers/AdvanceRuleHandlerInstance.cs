@@ -113,7 +113,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                                                     //如果设置了人工选择推进到何处，选中的单元将会出现在合适的集合中
                 LoadToNodes();
             }
-            Context.Parent.Set("advanceRule", r);
+            Context.Set("advanceRule", r);
         }
 
         protected override void DoDoingByRule(Rule rule)

@@ -92,7 +92,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Tasks
             }
         }
 
-        protected override void DoComplete(NodeInstanceAction action)
+        protected override void DoAfterComplete(NodeInstanceAction action)
         {
             bool joinParallel = action.Context.GetBool("joinParallel", false, false);
             if (joinParallel)
@@ -127,7 +127,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Tasks
                 action.Context.Set("cancelNexts", null);
                 DoCancelNext(cancelNexts);
             }
-            base.DoComplete(action);
+            base.DoAfterComplete(action);
 
         }
     }

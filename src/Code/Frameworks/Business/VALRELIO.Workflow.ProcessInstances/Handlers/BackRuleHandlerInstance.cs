@@ -171,6 +171,12 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         {
             BackRule backRule = (BackRule)rule;
             if (!DoForce(backRule)) return;
+            if (NodeTaskControlItem == null)
+            {//没有预览的退回，直接按规则
+                CheckRule(backRule);
+                BackToTasksByRule(backRule);
+                return;
+            }
             TaskControlItem.CancelParallel = backRule.CancelParallel;
             TaskControlItem.MustSelectCount = 1;
             TaskControl.Save = backRule.CacheControl;
