@@ -90,7 +90,9 @@ namespace LeaveRequest
             WorkflowContextManager.Reset();
             IContext root = WorkflowContextManager.ManagedContext;
             root.Set("taskRunTimeEngine", new TaskRunTimeEngine(new TaskExecutor(user, user)));
-            root.Set("taskControl", new TaskControl());
+            TaskControl control = new TaskControl();
+            root.Set("taskControl", control);
+            root.Set("taskControlItem", control);
             root.Set("doing", doing);
             root.Set("querying", false);
         }

@@ -152,6 +152,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoDoing()
         {
+            DoQuerying();
         }
     }
 }

@@ -41,6 +41,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoDoing()
         {
+            DoQuerying();
         }
     }
 }

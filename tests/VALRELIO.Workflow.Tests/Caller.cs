@@ -22,6 +22,8 @@ namespace VALRELIO.Workflow.Tests
             IContext root = WorkflowContextManager.ManagedContext;
             root.Set("taskRunTimeEngine", new TaskRunTimeEngine(new TaskExecutor(user, user)));
             root.Set("taskControl", control ?? new TaskControl());
+            if (control == null) // no preview: the items of the units that run hang under the control
+                root.Set("taskControlItem", root.GetT<TaskControl>("taskControl", false));
             root.Set("doing", doing);
             root.Set("querying", querying);
         }

@@ -132,6 +132,34 @@ namespace VALRELIO.Workflow.Tests
             Assert.Empty(item.Predefineds);
         }
 
+        [Fact]
+        public void AdvancingIntoAMultiInstanceUnitMakesOneTaskPerEntry()
+        {
+            var process = Review("MultiInstanceObject.DataObject.Owner", "orders");
+            Task apply = Caller.Active(Caller.Start(process, "u1"))[0];
+            var orders = new List<IEntity> { new Order { EntityKey = 1, Owner = "o1" }, new Order { EntityKey = 2, Owner = "o2" } };
+
+            ProcessInstance pi = Caller.Advance(process, apply, "u1", new Dictionary<string, object> { { "orders", orders } });
+
+            List<Task> reviews = Caller.Active(pi);
+            Assert.Equal(new[] { "1", "2" }, reviews.ConvertAll(t => t.Data1).ToArray());
+            Assert.Equal(new[] { "o1", "o2" }, reviews.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
+        }
+
+        [Fact]
+        public void AdvancingIntoASkippedUnitGoesStraightOn()
+        {
+            var review = Caller.UserTask("review", "'a'");
+            review.Skip = "amount < 100";
+            var process = Caller.Line("skip", Caller.UserTask("apply", "'u1'"), review);
+            Task apply = Caller.Active(Caller.Start(process, "u1"))[0];
+
+            ProcessInstance pi = Caller.Advance(process, apply, "u1", new Dictionary<string, object> { { "amount", 50 } });
+
+            Assert.False(pi.Task.Active);
+            Assert.DoesNotContain("a", Caller.ExecutorIDs(pi.Task.Children.Find(t => t.UnitCode == "review")));
+        }
+
         private static FreeTask Free(string code)
         {
             var task = new FreeTask { Code = code, Name = code };
