@@ -152,7 +152,9 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoDoing()
         {
-            DoQuerying();
+            //没有预览时（或是其中的一个实例），按规则生成多实例
+            if (Context.Parent.GetBool("defaultToNodes", false, false) || GetMultiInstanceObject() != null)
+                DoQuerying();
         }
     }
 }

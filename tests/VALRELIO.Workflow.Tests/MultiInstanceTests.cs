@@ -160,6 +160,36 @@ namespace VALRELIO.Workflow.Tests
             Assert.DoesNotContain("a", Caller.ExecutorIDs(pi.Task.Children.Find(t => t.UnitCode == "review")));
         }
 
+        [Fact]
+        public void HandingBackThePreviewedItemsMakesOneTaskPerItemWithItsValues()
+        {
+            var process = Review("MultiInstanceObject.DataObject.Owner", "orders");
+            Task apply = Caller.Active(Caller.Start(process, "u1"))[0];
+            var orders = new List<IEntity> { new Order { EntityKey = 1, Owner = "o1" }, new Order { EntityKey = 2, Owner = "o2" } };
+            var control = new TaskControl();
+            Preview(process, apply, "review", control, "orders", orders);
+
+            // the caller chooses the instances: their items go under the item of the task, selected
+            TaskControlItem group = control.NextItems[0];
+            foreach (TaskControlItem item in group.NextItems.ToArray())
+            {
+                item.SetPrevItem(control);
+                item.Selected = true;
+            }
+            group.SetPrevItem(null);
+            control.NextItems[1].Executors[0].ID = "o9";
+            Caller.Begin("u1", "advance", false, control);
+            WorkflowContextManager.ManagedContext.Set("taskControlItem", control);
+            var pi = new ProcessInstance { Node = process };
+            pi.LoadFromTask(apply);
+            apply.Finish(new TaskExecutor("u1"), null);
+            pi.GetUnitInstanceByTask(apply).Complete();
+
+            List<Task> reviews = Caller.Active(pi);
+            Assert.Equal(new[] { "1", "2" }, reviews.ConvertAll(t => t.Data1).ToArray());
+            Assert.Equal(new[] { "o1", "o9" }, reviews.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
+        }
+
         private static FreeTask Free(string code)
         {
             var task = new FreeTask { Code = code, Name = code };
