@@ -1,5 +1,7 @@
 using VALRELIO.Workflow.Common.Context;
 using VALRELIO.Workflow.Process;
+using VALRELIO.Workflow.Process.Common;
+using VALRELIO.Workflow.Process.Gatewaies;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.ProcessInstances;
 using VALRELIO.Workflow.TaskEngines;
@@ -171,6 +173,41 @@ namespace VALRELIO.Workflow.Tests
 
             Assert.Equal("u1* u5 u6", Ex(item));
             Assert.Equal(new[] { "u1" }, Caller.ExecutorIDs(apply));
+        }
+        [Fact]
+        public void AForkPreviewsItsMustSelectUnitsAndAJoinTheOutputItStillWaitsFor()
+        {
+            var process = Caller.Line("par", Caller.UserTask("apply", "'u1'"));
+            Unit apply = process.TryGetUnitByID("apply", false), end = process.TryGetUnitByID("end", false);
+            apply.OutputFlows.Clear();
+            var fork = process.Add(new ParallelGateway { Code = "fork", Name = "fork" });
+            var join = process.Add(new ParallelGateway { Code = "join", Name = "join" });
+            var a = process.Add(Caller.UserTask("a", "'u2'"));
+            var b = process.Add(Caller.UserTask("b", "'u3'"));
+            fork.ForkRuleHandler.Rules.Add(new ForkRule { Flows = { new ForkFlow { Unit = a }, new ForkFlow { Unit = b } } });
+            join.JoinRuleHandler.Rules.Add(new JoinRule { Flows = { new JoinFlow { Unit = a }, new JoinFlow { Unit = b } } });
+            process.Connect(apply, fork);
+            process.Connect(fork, a);
+            process.Connect(fork, b);
+            SequenceFlow fromA = process.Connect(a, join);
+            process.Connect(b, join);
+            process.Connect(join, end);
+            ProcessInstance pi = Caller.Start(process, "u1");
+            Task applyTask = Assert.Single(Caller.Active(pi));
+
+            var control = new TaskControl();
+            TaskControlItem forkItem = PreviewNext(PreviewAdvance(process, applyTask, control), control, "fork");
+            Assert.Equal(new[] { "par.a", "par.b" }, forkItem.MustSelectUnits);
+
+            pi = Caller.Advance(process, applyTask, "u1");
+            Task aTask = Caller.Active(pi).Find(t => t.UnitCode == "a");
+            control = new TaskControl();
+            pi = PreviewAdvance(process, aTask, control);
+            WorkflowContextManager.ManagedContext.Set("taskControlItem", control);
+            TaskToken token = pi.CreateToken(fromA);
+            token.FromTask = pi.Task.Children.Find(t => t.UnitCode == "a");
+            pi.CreateUnitInstance(join).Start(token);
+            Assert.Equal(new[] { fromA.Code }, control.NextItems.Find(i => i.UnitCode == "join").OutputNodes);
         }
     }
 }
