@@ -350,7 +350,7 @@ namespace VALRELIO.Workflow.Tasks
         }
 
         /// <summary>
-        /// This task or the nearest predecessor that carries predefined next steps.
+        /// This task, the nearest predecessor or else the nearest ancestor that carries predefined next steps.
         /// </summary>
         public Task GetProphetTask()
         {
@@ -358,7 +358,9 @@ namespace VALRELIO.Workflow.Tasks
                 return this;
             List<Task> result = new List<Task>();
             DoWalk(false, t => t.Prophets.Count > 0, result, false);
-            return result.Count == 0 ? null : result[0];
+            if (result.Count > 0)
+                return result[0];
+            return Parent == null ? null : Parent.GetProphetTask();
         }
 
         public TaskControlItem TryGetInProphets(string unitFCode)

@@ -209,5 +209,24 @@ namespace VALRELIO.Workflow.Tests
             pi.CreateUnitInstance(join).Start(token);
             Assert.Equal(new[] { fromA.Code }, control.NextItems.Find(i => i.UnitCode == "join").OutputNodes);
         }
+        [Fact]
+        public void PredefinedExecutorsChosenInAStartPreviewGoToTheirUnitLater()
+        {
+            var process = ApplyReview();
+            process.StartRuleHandler.Rules[0] = new StartRule { Predefined = { Enabled2 = true, Units = { process.TryGetUnitByID("review", false) } } };
+            var control = new TaskControl();
+            Caller.Begin("u1", "startProcessQuery", true, control);
+            var preview = new ProcessInstance { Node = process };
+            preview.Start();
+            PreviewNext(preview, Assert.Single(control.NextItems), "apply").Selected = true;
+            Assert.Single(control.Predefineds).Executors[0].Selected = false;
+
+            Caller.Begin("u1", "startProcess", false, control);
+            var pi = new ProcessInstance { Node = process };
+            pi.Start();
+            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
+
+            Assert.Equal(new[] { "u3" }, Caller.ExecutorIDs(Assert.Single(Caller.Active(pi))));
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         public StartRuleHandlerInstance2()
         {
             _actions.Add("advanceQuery");
+            _actions.Add("advance");
         }
         
 
@@ -77,6 +78,10 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoDoing()
         {
+            //预览中选定的预设，保存到流程任务
+            if (this.TaskControl.Predefineds.Count == 0 || this.Task.Prophets.Count > 0)
+                return;
+            TaskRunTimeEngine.TaskControlItemToProphet(TaskControl, Task);
         }
     }
 }
