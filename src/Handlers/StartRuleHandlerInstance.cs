@@ -58,7 +58,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
             this.DoCarlendarToTaskControlItem(startRule.Calendar, item);
 
-            this.Context.Set("startRule", startRule);
+            this.Context.Parent.Set("startRule", startRule);
 
         }
 

@@ -3,13 +3,15 @@ using VALRELIO.Workflow.Process.Handlers;
 namespace VALRELIO.Workflow.Process
 {
     /// <summary>
-    /// A process definition: the root container. Adds the internal listener "start" (StartRule, StartRule2).
+    /// A process definition: the root container. Adds the internal listeners "init" (StartRule, after ProcessInit,
+    /// so that the units the start runs see the process task's data) and "start" (StartRule2).
     /// </summary>
     public class Process : ProcessNodeContainer
     {
         public Process()
         {
-            AddListener("start", StartRuleHandler, new StartRuleHandler2());
+            AddListener("init", StartRuleHandler);
+            AddListener("start", new StartRuleHandler2());
         }
 
         public int Version { get; set; }

@@ -127,7 +127,9 @@ namespace VALRELIO.Workflow.Tests
             var orders = new Orders();
             ServiceFactory.Register("Order", orders);
             var gateway = new ExclusiveGateway { Code = "gw", Name = "gw" };
-            var process = Caller.Line("order", Caller.UserTask("apply", "'u1'"), gateway);
+            var apply = Caller.UserTask("apply", "'u1'");
+            ((UserRule)apply.UserRuleHandler.Rules[0]).Topics.Value = "Order.Amount + ' ' + data1";
+            var process = Caller.Line("order", apply, gateway);
             process.Entity.Ref = "Order";
             gateway.OutputFlows[0].Condition = new Expression("Order.Amount <= 100");
             var big = process.Add(Caller.UserTask("big", "'boss'"));
@@ -136,10 +138,13 @@ namespace VALRELIO.Workflow.Tests
             process.Connect(big, process.TryGetUnitByID("end", false));
 
             ProcessInstance pi = Caller.Start(process, "u1", new Dictionary<string, object> { { "data", "7" } });
-            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
+            Task applyTask = Assert.Single(Caller.Active(pi));
+            Assert.Equal("500 7", applyTask.Topics);
+            Assert.Equal(1, orders.Loads);
+            pi = Caller.Advance(process, applyTask, "u1");
 
             Assert.Equal("500 7 big order big", Assert.Single(Caller.Active(pi)).Topics);
-            Assert.Equal(1, orders.Loads);
+            Assert.Equal(2, orders.Loads); // once in each call
         }
 
         [Fact]
