@@ -29,7 +29,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             for (int i = 0; i < task.Children.Count; i++)
             {
                 Task ct = task.Children[i];
-                if (ct.Kind == TaskKind.Branch && ct.Status == task.Status)
+                if (ct.Kind == TaskKind.Normal && ct.Status == task.Status)
                 {
                     ProcessInstance ci = pi.TryGetChildByID(ct.ID);
                     ci.Signal("play");

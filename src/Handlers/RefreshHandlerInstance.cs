@@ -48,7 +48,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             for (int i = 0; i < task.Children.Count; i++)
             {
                 Task ct = task.Children[i];
-                if (ct.Kind == TaskKind.Branch)
+                if (ct.Kind == TaskKind.Normal)
                 {
                     ProcessInstance ci = pi.TryGetChildByID(ct.ID);
                     ci.Signal("refresh");
@@ -64,10 +64,11 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             for (int i = 0; i < nis.Count; i++)
             {
                 NodeInstance ni = nis[i];
-                if (ni is ITaskSupport && ni.Node is ITaskRuleSupport)
+                if (ni is ITaskSupport)
                 {
                     Task task = ((ITaskSupport)ni).Task;
-                    DoRereshTask(ni, task, ((ITaskRuleSupport)ni.Node).GetTaskRuleHandler());
+                    if (ni.Node is ITaskRuleSupport)
+                        DoRereshTask(ni, task, ((ITaskRuleSupport)ni.Node).GetTaskRuleHandler());
                     DoRefreshSubProcessInstance(pi, task);
                 }
             }

@@ -106,14 +106,15 @@ namespace VALRELIO.Workflow.TaskEngines
         }
 
         /// <summary>
-        /// Ends task with status as the current user (Finish: he finishes it).
+        /// The current user executes task: it finishes, and his own share ends with status (Completed: a sub-process
+        /// did the work), so a fork task ends like the child processes under it.
         /// </summary>
         public virtual void Execute(Task task, TaskStatus status)
         {
-            if (status == TaskStatus.Finish)
-                task.Finish(Executor, null);
-            else
-                task.Complete2(Executor, status);
+            task.Finish(Executor, null);
+            TaskExecutor own = Executor == null ? null : task.TryGetExecutor(Executor.ID);
+            if (own != null)
+                own.Status = status;
         }
 
         /// <summary>

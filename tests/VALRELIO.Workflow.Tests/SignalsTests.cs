@@ -4,6 +4,7 @@ using VALRELIO.Workflow.Process.Activities;
 using VALRELIO.Workflow.Process.Common;
 using VALRELIO.Workflow.Process.Events;
 using VALRELIO.Workflow.Process.Rules;
+using VALRELIO.Workflow.Process.Tasks;
 using VALRELIO.Workflow.ProcessInstances;
 using VALRELIO.Workflow.Tasks;
 using Xunit;
@@ -127,6 +128,39 @@ namespace VALRELIO.Workflow.Tests
             Assert.Equal(5, apply.Priority);
             Assert.Equal("F2", apply.Attributes["form"]);
             Assert.Equal("boss", Assert.Single(apply.Urgers).ID);
+        }
+
+        [Fact]
+        public void RefreshAlsoReachesTheTasksOfChildProcesses()
+        {
+            SubProcess sub = SubProcessTests.Sub("sub", "u2");
+            var process = Caller.Line("refreshSub", sub);
+            Task root = Caller.Start(process, "u1").Task;
+            Task inner = root.Children.Find(t => t.UnitCode == "sub").Children[0].Children.Find(t => t.UnitCode == "subi");
+
+            var rule = (UserRule)((UserTask)sub.Range.TryGetUnitByID("subi", false)).UserRuleHandler.Rules[0];
+            rule.Topics = new MultiLangExpression("'Inner ' + 2");
+            Load(process, root, "refresh").Signal("refresh");
+
+            Assert.Equal("Inner 2", inner.Topics);
+        }
+
+        [Fact]
+        public void PlayAlsoReopensTheSubProcessesThatEndedWithTheProcess()
+        {
+            var process = Caller.Line("playSub", SubProcessTests.Sub("sub", "u2"));
+            Task root = Caller.Start(process, "u1").Task;
+            Task subTask = root.Children.Find(t => t.UnitCode == "sub");
+            Task inner = subTask.Children[0].Children.Find(t => t.UnitCode == "subi");
+            Caller.Advance(process, inner, "u2");
+            Assert.Equal(TaskStatus.Finish, root.Status);
+
+            Load(process, root, "play").Signal("play");
+
+            Assert.True(root.Active);
+            Assert.True(subTask.Active);
+            Assert.True(subTask.Children[0].Active);
+            Assert.True(inner.Active);
         }
 
         [Fact]

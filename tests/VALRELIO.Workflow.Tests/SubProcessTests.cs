@@ -36,7 +36,7 @@ namespace VALRELIO.Workflow.Tests
         /// <summary>
         /// A sub-process whose range is start → user task "{code}i" for the user → end.
         /// </summary>
-        private static SubProcess Sub(string code, string user)
+        internal static SubProcess Sub(string code, string user)
         {
             var sub = new SubProcess { Code = code, Name = code };
             Unit start = sub.Range.Add(new StartEvent { Code = code + "s", Name = "Start" });
