@@ -83,7 +83,7 @@ namespace LeaveRequest
         }
 
         /// <summary>
-        /// What a host program puts on the context before each call (DESIGN.md, "Caller protocol").
+        /// What a host program puts on the context before each call (README, "Caller protocol").
         /// </summary>
         private static void Begin(string user, string doing)
         {

@@ -105,6 +105,9 @@ namespace VALRELIO.Workflow.ProcessInstances
             }
             else if (this._nodeInstance is TransitionInstance)
             {
+                Task fromTask = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<Task>("nodeTask", true);
+                if (fromTask != null)
+                    DoTaskVariableToParameter(fromTask, parameters);
                 DoTaskVariableToParameter(this._nodeInstance.ProcessInstance.Task, parameters);
             }
 

@@ -39,6 +39,13 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             var target = this.SequenceFlow.Target;
             UnitInstance instance = this.ProcessInstance.CreateUnitInstance(target, null);
+            if (!instance.CanStart())
+            {
+                // a unit that declines to start leaves no task and no instance
+                instance.Task.Parent = null;
+                this.ProcessInstance.NodeInstances.Remove(instance.ID);
+                return;
+            }
 
             instance.Task.AddPervTask(_tokens[0].FromTask); 
             var token = _tokens[_tokens.Count - 1];

@@ -94,25 +94,60 @@ namespace VALRELIO.Workflow.Tests
             Assert.Equal("yes", Assert.Single(Caller.Active(pi)).UnitCode);
         }
 
-        [Fact]
-        public void AConditionActivityStartsOnlyWhenItsConditionHolds()
+        [Theory]
+        [InlineData(true, 1500, "audit,pay")]
+        [InlineData(false, 300, "")]
+        public void FlowConditionsSeeTheVariablesOfTheAdvancedTask(bool rush, int total, string next)
         {
-            var process = Caller.Line("act", Caller.UserTask("apply", "'u1'"));
-            var apply = process.TryGetUnitByID("apply", false);
+            var lead = Caller.UserTask("lead", "'u1'");
+            lead.Properties.Add(new Property { ID = "urgent", Name = "urgent", Type = "bool", Value = "rush == true" });
+            var process = Caller.Line("lead", lead);
             var end = process.TryGetUnitByID("end", false);
-            apply.OutputFlows.Clear();
-            var check = process.Add(new ConditionActivity { Code = "check", Name = "check", Condition = new Expression("amount > 100") });
-            process.Connect(apply, check);
-            process.Connect(check, end);
+            lead.OutputFlows.Clear();
+            end.InputFlows.Clear();
+            process.Nodes.RemoveAll(n => n is SequenceFlow && ((SequenceFlow)n).Target == end);
+            var pay = process.Add(Caller.UserTask("pay", "'p1'"));
+            var audit = process.Add(Caller.UserTask("audit", "'a1'"));
+            process.Connect(lead, pay, "urgent == true");
+            process.Connect(lead, audit, "total > 500");
+            process.Connect(lead, end, "urgent != true && total <= 500");
+            process.Connect(pay, end);
+            process.Connect(audit, end);
+
+            ProcessInstance pi = Caller.Start(process, "u1", new Dictionary<string, object> { { "rush", rush } });
+            pi = Caller.Advance(process, Caller.Active(pi)[0], "u1", new Dictionary<string, object> { { "total", total } });
+
+            var active = Caller.Active(pi).ConvertAll(t => t.UnitCode);
+            active.Sort();
+            Assert.Equal(next, string.Join(",", active));
+            Assert.Equal(next != "", pi.Task.Active);
+        }
+
+        [Theory]
+        [InlineData(4, null)]
+        [InlineData(12, "pack")]
+        public void AConditionActivityStartsOnlyWhenItsConditionHolds(int qty, string next)
+        {
+            // order -> bulk? (qty >= 10) -> pack -> end, and order -> end
+            var process = Caller.Line("act", Caller.UserTask("order", "'u1'"));
+            var order = process.TryGetUnitByID("order", false);
+            var end = process.TryGetUnitByID("end", false);
+            var bulk = process.Add(new ConditionActivity { Code = "bulk", Name = "bulk?", Condition = new Expression("qty >= 10") });
+            var pack = process.Add(Caller.UserTask("pack", "'p1'"));
+            process.Connect(order, bulk);
+            process.Connect(bulk, pack);
+            process.Connect(pack, end);
 
             ProcessInstance pi = Caller.Start(process, "u1");
-            pi = Caller.Advance(process, Caller.Active(pi)[0], "u1", new Dictionary<string, object> { { "amount", 50 } });
-            Assert.True(pi.Task.Active);
-            Assert.DoesNotContain(pi.Task.Children, t => t.UnitCode == "check");
+            Task task = Caller.Active(pi)[0];
+            pi = Caller.Advance(process, task, "u1", new Dictionary<string, object> { { "qty", qty } });
 
-            pi = Caller.Start(process, "u1");
-            pi = Caller.Advance(process, Caller.Active(pi)[0], "u1", new Dictionary<string, object> { { "amount", 150 } });
-            Assert.False(pi.Task.Active);
+            Assert.All(pi.Task.Children, t => Assert.False(string.IsNullOrEmpty(t.UnitCode)));
+            Assert.All(task.Nexts, t => Assert.False(string.IsNullOrEmpty(t.UnitCode)));
+            if (next == null)
+                Assert.False(pi.Task.Active);
+            else
+                Assert.Equal(next, Assert.Single(Caller.Active(pi)).UnitCode);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ using VALRELIO.Workflow.Tasks;
 namespace VALRELIO.Workflow.Tests
 {
     /// <summary>
-    /// Drives the library as a host program does (DESIGN.md, "Caller protocol").
+    /// Drives the library as a host program does (README, "Caller protocol").
     /// </summary>
     public static class Caller
     {
