@@ -153,7 +153,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         protected override void DoDoing()
         {
             //没有预览时（或是其中的一个实例），按规则生成多实例
-            if (Context.Parent.GetBool("defaultToNodes", false, false) || GetMultiInstanceObject() != null)
+            if (Context.Parent.GetBool(string.Format("{0}.defaultToNodes", NodeInstance.ID), false, false) || GetMultiInstanceObject() != null)
                 DoQuerying();
         }
     }

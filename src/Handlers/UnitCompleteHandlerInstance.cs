@@ -68,7 +68,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private List<Node> GetToNodesInTaskControl()
         {
-            if (Context.Parent.GetBool("defaultToNodes", false, false))
+            if (Context.GetBool(string.Format("{0}.defaultToNodes", NodeInstance.ID), false))
             {
                 this.NodeTaskControlItem.SetPrevItem(null);
                 return null;

@@ -6,6 +6,7 @@ using VALRELIO.Workflow.Process.Events;
 using VALRELIO.Workflow.Process.Rules;
 using VALRELIO.Workflow.Process.Tasks;
 using VALRELIO.Workflow.ProcessInstances;
+using VALRELIO.Workflow.ProcessRepositoryEngines;
 using VALRELIO.Workflow.Tasks;
 using Xunit;
 
@@ -72,6 +73,20 @@ namespace VALRELIO.Workflow.Tests
             ProcessInstance pi = Caller.Start(process, "u1");
 
             Assert.Equal(new[] { "sub", "tu3" }, ActiveUnits(pi).ToArray());
+        }
+
+        [Fact]
+        public void AThrowEventInACalledProcessStartsTheCatchEventsOfTheCaller()
+        {
+            var thrower = new ThrowEvent { Code = "throw", Name = "throw" };
+            thrower.ThrowSignalHandler.Signal.Name = "ping";
+            ProcessRepositoryEngineFactory.CreateInstance().Deploy(Caller.Line("pinger", thrower, Caller.UserTask("inner", "'u2'")));
+            var process = Caller.Line("pinged", new CallActivity { Code = "call", Name = "call", CalledElement = new Expression("'pinger'") });
+            Catcher(process, "ping", "u3");
+
+            ProcessInstance pi = Caller.Start(process, "u1", new Dictionary<string, object> { { "data", "7" } });
+
+            Assert.Equal(new[] { "call", "tu3" }, ActiveUnits(pi).ToArray());
         }
 
         [Fact]

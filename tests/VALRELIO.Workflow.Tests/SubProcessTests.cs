@@ -123,6 +123,31 @@ namespace VALRELIO.Workflow.Tests
             Assert.False(root.Active);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AChildThatEndsAtOnceCompletesItsUnitAndTheParentGoesOn(bool call)
+        {
+            Unit unit;
+            if (call)
+            {
+                ProcessRepositoryEngineFactory.CreateInstance().Deploy(Caller.Line("quick"));
+                unit = Call("'quick'");
+            }
+            else
+            {
+                var sub = new SubProcess { Code = "noop", Name = "noop" };
+                sub.Range.Connect(sub.Range.Add(new StartEvent { Code = "ns", Name = "Start" }), sub.Range.Add(new EndEvent { Code = "ne", Name = "End" }));
+                unit = sub;
+            }
+            var process = Caller.Line("atOnce", unit, Caller.UserTask("after", "'u3'"));
+
+            Task root = Caller.Start(process, "u1", new Dictionary<string, object> { { "data", "7" } }).Task;
+
+            Assert.False(root.Children.Find(t => t.UnitCode == unit.Code).Active);
+            Assert.Equal(new[] { "after" }, Codes(root));
+        }
+
         [Fact]
         public void ACallActivityWithNoCalledElementCompletesByItself()
         {

@@ -55,6 +55,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Activities
 
             ProcessInstance subProcessInstance = this.ProcessInstance.CreateProcessInstance(null);
             subProcessInstance.Node = this.DoGetProcess(called);
+            subProcessInstance.Parent = this.ProcessInstance;
             subProcessInstance.Task.Parent = this.Task;
             subProcessInstance.Start(null);
         }

@@ -96,7 +96,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             if (NodeTaskControlItem == null)
             {
                 DoQuerying();
-                Context.Parent.Set("defaultToNodes", true);
+                Context.Parent.Set(string.Format("{0}.defaultToNodes", NodeInstance.ID), true);
             }
             TaskControlItemToTask(NodeTaskControlItem, Task);
             DoCopyTaskControlItemToStart();
