@@ -95,6 +95,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
             thisTask.Parent = task.Parent; //必须先设置，要不属性会没法继承
             thisTask.AddPervTask(task);
+            task.Complete2(TaskRunTimeEngine.Executor, TaskStatus.Advanced); // the sender hands his task on
 
             item.Type = task.Type;
             item.Kind = TaskKind.Work;

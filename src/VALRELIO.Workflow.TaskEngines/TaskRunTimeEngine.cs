@@ -98,11 +98,19 @@ namespace VALRELIO.Workflow.TaskEngines
             BaseTask.CopyExecutors(task.Urgers, item.Urgers);
         }
 
+        /// <summary>
+        /// Stores a copy of each predefined item holding only its selected executors, so that a later preview
+        /// (which shares the task's prophets through CopyGraph) cannot change the choice.
+        /// </summary>
         public virtual void TaskControlItemToProphet(TaskControlItem control, Task task)
         {
             foreach (TaskControlItem item in control.Predefineds)
-                if (!task.Prophets.Contains(item))
-                    task.Prophets.Add(item);
+            {
+                TaskControlItem copy = new TaskControlItem();
+                item.CopyAttributeTo(copy, true, false);
+                BaseTask.CopyExecutors(item.Executors.FindAll(e => e.Selected), copy.Executors);
+                task.Prophets.Add(copy);
+            }
         }
 
         /// <summary>

@@ -115,12 +115,38 @@ namespace VALRELIO.Workflow.Tests
             Assert.Contains(check, copy.Prevs);
             Assert.Equal(new[] { "u4" }, Caller.ExecutorIDs(copy));
 
+            Assert.Equal(TaskStatus.Advanced, check.Status);
             pi = Caller.Advance(process, copy, "u4");
 
-            Task back = Assert.Single(Caller.Active(pi), t => t != check);
+            Task back = Assert.Single(Caller.Active(pi));
             Assert.Equal("check", back.UnitCode);
             Assert.Contains(copy, back.Prevs);
             Assert.Equal(new[] { "u2" }, Caller.ExecutorIDs(back));
+        }
+
+        [Fact]
+        public void ATransferChainThenAdvancedToRootReturnsToTheFirstSender()
+        {
+            var process = ThreeSteps(null);
+            var checkUnit = (UserTask)process.TryGetUnitByID("check", false);
+            checkUnit.TransRuleHandler.Rules.Add(new TransRule { ExecutorExpression = "'u4:Dan,u5:Eve'", ThenAdvanceToRoot = true });
+            ProcessInstance pi = Caller.Start(process, "u1");
+            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
+            Task task = Assert.Single(Caller.Active(pi));
+            string user = "u2";
+            foreach (string to in new[] { "u4", "u5" }) // u2 -> u4 -> u5
+            {
+                var control = new TaskControl();
+                Act(process, task, user, "transQuery", control, true);
+                Assert.Single(control.NextItems).Executors.ForEach(e => e.Selected = e.ID == to);
+                pi = Act(process, task, user, "trans", control);
+                task = Assert.Single(Caller.Active(pi));
+                user = to;
+            }
+
+            pi = Caller.Advance(process, task, "u5");
+
+            Assert.Equal(new[] { "u2" }, Caller.ExecutorIDs(Assert.Single(Caller.Active(pi))));
         }
     }
 }

@@ -224,8 +224,15 @@ namespace VALRELIO.Workflow.Tests
             Caller.Begin("u1", "startProcess", false, control);
             var pi = new ProcessInstance { Node = process };
             pi.Start();
-            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
+            Task apply = Assert.Single(Caller.Active(pi));
 
+            // a later preview proposes the stored choice and leaves it as it was
+            var next = new TaskControl();
+            TaskControlItem review = PreviewNext(PreviewAdvance(process, apply, next), next, "review");
+            Assert.Equal("u3*", Ex(review));
+            Assert.Equal("u3*", Ex(Assert.Single(pi.Task.Prophets)));
+
+            pi = Caller.Advance(process, apply, "u1");
             Assert.Equal(new[] { "u3" }, Caller.ExecutorIDs(Assert.Single(Caller.Active(pi))));
         }
     }
