@@ -92,15 +92,21 @@ namespace VALRELIO.Workflow.Tests
             Assert.Contains("NOT_FOUND_BACK_RULE", error.Message);
         }
 
+        // Gives the check unit the transfer rule and runs the process to its open check task.
+        private static Task ToCheck(VALRELIO.Workflow.Process.Process process, TransRule rule)
+        {
+            ((UserTask)process.TryGetUnitByID("check", false)).TransRuleHandler.Rules.Add(rule);
+            ProcessInstance pi = Caller.Start(process, "u1");
+            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
+            return Assert.Single(Caller.Active(pi));
+        }
+
         [Fact]
         public void TransferGivesACopyToTheChosenUserThatReturnsToTheSender()
         {
             var process = ThreeSteps(null);
-            var checkUnit = (UserTask)process.TryGetUnitByID("check", false);
-            checkUnit.TransRuleHandler.Rules.Add(new TransRule { ExecutorExpression = "'u4:Dan,u5:Eve'", ThenAdvanceToPrev = true });
-            ProcessInstance pi = Caller.Start(process, "u1");
-            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
-            Task check = Assert.Single(Caller.Active(pi));
+            Task check = ToCheck(process, new TransRule { ExecutorExpression = "'u4:Dan,u5:Eve'", ThenAdvanceToPrev = true });
+            ProcessInstance pi;
             var control = new TaskControl();
 
             Act(process, check, "u2", "transQuery", control, true);
@@ -128,11 +134,8 @@ namespace VALRELIO.Workflow.Tests
         public void ATransferChainThenAdvancedToRootReturnsToTheFirstSender()
         {
             var process = ThreeSteps(null);
-            var checkUnit = (UserTask)process.TryGetUnitByID("check", false);
-            checkUnit.TransRuleHandler.Rules.Add(new TransRule { ExecutorExpression = "'u4:Dan,u5:Eve'", ThenAdvanceToRoot = true });
-            ProcessInstance pi = Caller.Start(process, "u1");
-            pi = Caller.Advance(process, Assert.Single(Caller.Active(pi)), "u1");
-            Task task = Assert.Single(Caller.Active(pi));
+            Task task = ToCheck(process, new TransRule { ExecutorExpression = "'u4:Dan,u5:Eve'", ThenAdvanceToRoot = true });
+            ProcessInstance pi;
             string user = "u2";
             foreach (string to in new[] { "u4", "u5" }) // u2 -> u4 -> u5
             {
