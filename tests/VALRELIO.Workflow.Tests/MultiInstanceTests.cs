@@ -132,18 +132,32 @@ namespace VALRELIO.Workflow.Tests
             Assert.Empty(item.Predefineds);
         }
 
-        [Fact]
-        public void AdvancingIntoAMultiInstanceUnitMakesOneTaskPerEntry()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AdvancingIntoAMultiInstanceUnitMakesOneTaskPerEntry(bool byExecutor)
         {
-            var process = Review("MultiInstanceObject.DataObject.Owner", "orders");
+            var process = Review(byExecutor ? "'e1:Eve,e2:Eli'" : "MultiInstanceObject.DataObject.Owner", "orders", byExecutor);
+            var rule = (UserRule)((UserTask)process.TryGetUnitByID("review", false)).UserRuleHandler.Rules[0];
+            rule.Topics = new MultiLangExpression("'Review ' + MultiInstanceObject.Data");
+            rule.UI.URL = new Expression("'/review'");
             Task apply = Caller.Active(Caller.Start(process, "u1"))[0];
-            var orders = new List<IEntity> { new Order { EntityKey = 1, Owner = "o1" }, new Order { EntityKey = 2, Owner = "o2" } };
+            var orders = new List<IEntity> { new Order { EntityKey = 1, Owner = "o1" }, new Order { EntityKey = 2, Owner = "o2" }, new Order { EntityKey = 3, Owner = "o3" } };
 
             ProcessInstance pi = Caller.Advance(process, apply, "u1", new Dictionary<string, object> { { "orders", orders } });
 
             List<Task> reviews = Caller.Active(pi);
-            Assert.Equal(new[] { "1", "2" }, reviews.ConvertAll(t => t.Data1).ToArray());
-            Assert.Equal(new[] { "o1", "o2" }, reviews.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
+            if (byExecutor)
+            {
+                List<Task> shares = Assert.Single(reviews).Children.FindAll(c => c.Kind == TaskKind.SubTask);
+                Assert.Equal(new[] { "e1", "e2" }, shares.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
+                return;
+            }
+            Assert.Equal(new[] { "1", "2", "3" }, reviews.ConvertAll(t => t.Data1).ToArray());
+            Assert.Equal(new[] { "Review 1", "Review 2", "Review 3" }, reviews.ConvertAll(t => t.Topics).ToArray());
+            Assert.Equal(new[] { "o1", "o2", "o3" }, reviews.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
+            TaskControl control = WorkflowContextManager.ManagedContext.GetT<TaskControl>("taskControl", false);
+            Assert.Equal(new[] { "1", "2", "3" }, Assert.Single(control.NextItems).NextItems.ConvertAll(i => i.Data1).ToArray());
         }
 
         [Fact]

@@ -93,7 +93,8 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         protected override void DoDoing()
         {
 
-            if (NodeTaskControlItem == null)
+            //规则生成的多实例，每个实例有自己的控制项（同预览）
+            if (TryGetMIObject() != null || NodeTaskControlItem == null)
             {
                 DoQuerying();
                 Context.Parent.Set(string.Format("{0}.defaultToNodes", NodeInstance.ID), true);

@@ -119,6 +119,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             task.SetCreator(TaskRunTimeEngine.Executor);
             if (task.HaveExecutor) return;
             TaskControlItem item = new TaskControlItem();
+            item.AllocIndependent = NodeTaskControlItem != null && NodeTaskControlItem.AllocIndependent;//多实例按处理人分配
             ExecutorToTaskControlItem2(userRule, item);
             TaskRunTimeEngine.TaskControlItemToTask(item, task, false);
         }
