@@ -104,6 +104,9 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         {
             Type type = RuntimeResolver.ResolveRuntimeType(name, true);
             MethodInfo methodinfo = type.GetMethod(methodname);
+            object[] values = new object[args.Length];
+            if (methodinfo.GetParameters().Length == args.Length && ServiceInvoker.TryConvert(args, methodinfo.GetParameters(), values))
+                args = values;
             if (methodinfo.IsStatic)
             {
                 return methodinfo.Invoke(null, args);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Scripts;
 using VALRELIO.Workflow.Common;
@@ -341,12 +342,33 @@ namespace VALRELIO.Workflow.ProcessInstances
             }
         }
 
+        private string _state;
+
+        /// <summary>
+        /// What the parameters are built from: the keys and variables of the task and of the tasks above it.
+        /// </summary>
+        private string DoGetState()
+        {
+            StringBuilder state = new StringBuilder();
+            for (Task task = DoGetTask(); task != null; task = task.Parent)
+            {
+                state.AppendFormat("|{0}={1};{2}={3}", task.Key1, task.Data1, task.Key2, task.Data2);
+                foreach (TaskVariable v in task.Variables)
+                    state.AppendFormat(";{0}={1}", v.Name, v.Value);
+            }
+            return state.ToString();
+        }
+
         private IScriptContext Context
         {
             get
             {
-                if (this.context == null || !this.context.ContainsParameter("MultiInstanceObject") && WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", this.NodeInstance.Node.FullCode), true) != null)
+                string state = DoGetState();
+                if (this.context == null || state != _state || !this.context.ContainsParameter("MultiInstanceObject") && WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", this.NodeInstance.Node.FullCode), true) != null)
+                {
                     this.context = this.DoCreateScriptContext();
+                    _state = state;
+                }
                 else
                 {
                     if (this._entities.Count == 0)

@@ -23,7 +23,7 @@ namespace VALRELIO.Workflow.TaskEngines
         {
             DoAttributesToTask(item, task, ownTask);
             DoExecutorsToTask(item, task);
-            task.SetUrgers2(item.Urgers);
+            BaseTask.CopyExecutors(item.Urgers, task.Urgers);
             if (item.CC != null)
                 DoCCToTask(item.CC, task);
             item.TaskID = task.ID;

@@ -663,7 +663,7 @@ namespace VALRELIO.Workflow.Tasks
 
         public void SetUrgers2(List<TaskExecutor> urgers)
         {
-            CopyExecutors(urgers, Urgers);
+            SetUrgers(urgers);
         }
 
         #endregion

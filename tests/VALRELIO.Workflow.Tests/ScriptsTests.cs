@@ -36,6 +36,7 @@ namespace VALRELIO.Workflow.Tests
         private static string _called;
         public static string Echo(string s) { return _called = "static " + s; }
         public string Shout(string s) { return _called = "instance " + s; }
+        public string Boxes(int n) { return _called = "boxes " + n; }
 
         private const string SetAnswered = "pi.Task.FindVariableByName('answered').Value = 'yes'";
 
@@ -80,12 +81,13 @@ namespace VALRELIO.Workflow.Tests
         }
 
         [Theory]
-        [InlineData("Echo", "static 7")]
-        [InlineData("Shout", "instance 7")]
-        public void AServiceTaskCallsAMethodOfATypeNamedByString(string method, string called)
+        [InlineData("Echo", "data", "static 7")]
+        [InlineData("Shout", "data", "instance 7")]
+        [InlineData("Boxes", "data * 2", "boxes 14")]
+        public void AServiceTaskCallsAMethodOfATypeNamedByString(string method, string parameter, string called)
         {
             _called = null;
-            RunService(new Service { ServiceMame = typeof(ScriptsTests).FullName, MethodName = method, MemberName = method, DllService = true, Parameters = { new ServiceParameter { Name = "s", Value = "data" } } });
+            RunService(new Service { ServiceMame = typeof(ScriptsTests).FullName, MethodName = method, MemberName = method, DllService = true, Parameters = { new ServiceParameter { Name = "s", Value = parameter } } });
             Assert.Equal(called, _called);
         }
 
@@ -145,6 +147,24 @@ namespace VALRELIO.Workflow.Tests
 
             Assert.Equal("500 7 big order big", Assert.Single(Caller.Active(pi)).Topics);
             Assert.Equal(2, orders.Loads); // once in each call
+        }
+
+        [Fact]
+        public void ScriptsSeeTheVariablesKeysAndEntitiesSetBeforeThem()
+        {
+            ServiceFactory.Register("Order", new Orders());
+            var apply = Caller.UserTask("apply", "'u1'");
+            apply.Properties.Add(new Property { ID = "note", Value = "'n' + longData1" });
+            ((UserRule)apply.UserRuleHandler.Rules[0]).Topics.Value = "'with ' + note";
+            var process = Caller.Line("trip", apply);
+            process.Entity.Ref = "Order";
+            process.Properties.Add(new Property { ID = "dest", Value = "'Oslo'" });
+            process.StartRuleHandler.Rules[0] = new StartRule { Topics = new MultiLangExpression("'Trip to ' + dest + ' for ' + data + ' of ' + Order.Amount") };
+
+            ProcessInstance pi = Caller.Start(process, "u1", new Dictionary<string, object> { { "data", "9" } });
+
+            Assert.Equal("Trip to Oslo for 9 of 500", pi.Task.Topics);
+            Assert.Equal("with n9", Assert.Single(Caller.Active(pi)).Topics);
         }
 
         [Fact]

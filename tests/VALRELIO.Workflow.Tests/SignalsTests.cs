@@ -125,8 +125,10 @@ namespace VALRELIO.Workflow.Tests
             var rule = (UserRule)unit.UserRuleHandler.Rules[0];
             start.Topics = new MultiLangExpression("'Leave'");
             rule.Topics = new MultiLangExpression("'Apply'");
+            rule.UrgerExpression = "'sup1'";
             Task apply = Caller.Active(Caller.Start(process, "u1"))[0];
             Assert.Equal("Apply", apply.Topics);
+            Assert.Equal("sup1", Assert.Single(apply.Urgers).ID);
 
             start.Topics = new MultiLangExpression("'Leave ' + 2");
             start.Calendar = new Calendar { HaveLimit = true, LimitDay = 3 };

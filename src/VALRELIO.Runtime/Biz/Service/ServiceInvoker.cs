@@ -31,7 +31,7 @@ namespace VALRELIO.Runtime.Biz.Service
             throw new MissingMethodException(_service.GetType().FullName, methodName);
         }
 
-        private static bool TryConvert(object[] args, ParameterInfo[] parameters, object[] values)
+        internal static bool TryConvert(object[] args, ParameterInfo[] parameters, object[] values)
         {
             for (int i = 0; i < args.Length; i++)
             {
