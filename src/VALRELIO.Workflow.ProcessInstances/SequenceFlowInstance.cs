@@ -49,7 +49,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
             instance.Task.AddPervTask(_tokens[0].FromTask); 
             var token = _tokens[_tokens.Count - 1];
-            instance.Start(token);
+            instance.ReallyStart(token);
         }
 
         public Process.SequenceFlow SequenceFlow
