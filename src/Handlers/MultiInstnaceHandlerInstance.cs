@@ -71,6 +71,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             mio.ToTask(Task);
             mio.ToTask(NodeTaskControlItem);
             Context.Parent.Set(DoGetMultiInstanceKey(), mio);
+            Context.Set(DoGetMultiInstanceKey(), mio);
         }
 
         private string DoGetMultiInstanceKey()

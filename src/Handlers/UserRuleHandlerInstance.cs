@@ -220,7 +220,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 if (tto == task)
                     continue;
 
-                if (tto.IsNew && task.UnitFCode.Equals(tto.UnitFCode) && string.Equals(task.Data1, tto.Data1))
+                if (tto.IsNew && task.UnitFCode.Equals(tto.UnitFCode) && Context.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", NodeInstance.Node.FullCode)) == null)
                 {//同级并且没有处理过
                     if (task.Type.Equals(tto.Type) && task.Kind.Equals(tto.Kind)
                         && string.IsNullOrEmpty(tto.URL))

@@ -133,16 +133,30 @@ namespace VALRELIO.Workflow.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void AdvancingIntoAMultiInstanceUnitMakesOneTaskPerEntry(bool byExecutor)
+        [InlineData("entities", "1 o1 Review 1|2 o2 Review 2|3 o3 Review 3")]
+        [InlineData("skip", "2 o2 Review 2|3 o3 Review 3")] // the first instance skips on its own object
+        [InlineData("executors", " o1 Review by Ola| o2 Review by Oda")] // no data: instances still keep their own rule values
+        [InlineData("byExecutor", null)]
+        public void AdvancingIntoAMultiInstanceUnitMakesOneTaskPerEntry(string list, string expected)
         {
-            var process = Review(byExecutor ? "'e1:Eve,e2:Eli'" : "MultiInstanceObject.DataObject.Owner", "orders", byExecutor);
-            var rule = (UserRule)((UserTask)process.TryGetUnitByID("review", false)).UserRuleHandler.Rules[0];
-            rule.Topics = new MultiLangExpression("'Review ' + MultiInstanceObject.Data");
+            bool byExecutor = list == "byExecutor", overExecutors = list == "executors";
+            var process = Review(byExecutor ? "'e1:Eve,e2:Eli'" : overExecutors ? "executor.ID" : "MultiInstanceObject.DataObject.Owner", "orders", byExecutor);
+            var review = (UserTask)process.TryGetUnitByID("review", false);
+            var rule = (UserRule)review.UserRuleHandler.Rules[0];
+            rule.Topics = new MultiLangExpression(overExecutors ? "'Review by ' + executor.Name" : "'Review ' + MultiInstanceObject.Data");
             rule.UI.URL = new Expression("'/review'");
+            if (list == "skip")
+                review.Skip = "MultiInstanceObject.DataObject.Owner == 'o1'";
             Task apply = Caller.Active(Caller.Start(process, "u1"))[0];
-            var orders = new List<IEntity> { new Order { EntityKey = 1, Owner = "o1" }, new Order { EntityKey = 2, Owner = "o2" }, new Order { EntityKey = 3, Owner = "o3" } };
+            object orders = overExecutors
+                ? ProcessContextManager.MultiInstanceObjectByExecutor(new List<TaskExecutor> { new TaskExecutor("o1", "Ola"), new TaskExecutor("o2", "Oda") })
+                : new List<IEntity> { new Order { EntityKey = 1, Owner = "o1" }, new Order { EntityKey = 2, Owner = "o2" }, new Order { EntityKey = 3, Owner = "o3" } };
+            if (list == "skip")
+            {
+                var preview = new TaskControl();
+                Preview(process, apply, "review", preview, "orders", orders);
+                Assert.Equal(new[] { "", "o2", "o3" }, preview.NextItems[0].NextItems.ConvertAll(i => string.Join(",", i.Executors.ConvertAll(e => e.ID))).ToArray());
+            }
 
             ProcessInstance pi = Caller.Advance(process, apply, "u1", new Dictionary<string, object> { { "orders", orders } });
 
@@ -153,11 +167,9 @@ namespace VALRELIO.Workflow.Tests
                 Assert.Equal(new[] { "e1", "e2" }, shares.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
                 return;
             }
-            Assert.Equal(new[] { "1", "2", "3" }, reviews.ConvertAll(t => t.Data1).ToArray());
-            Assert.Equal(new[] { "Review 1", "Review 2", "Review 3" }, reviews.ConvertAll(t => t.Topics).ToArray());
-            Assert.Equal(new[] { "o1", "o2", "o3" }, reviews.ConvertAll(t => Caller.ExecutorIDs(t)[0]).ToArray());
+            Assert.Equal(expected, string.Join("|", reviews.ConvertAll(t => t.Data1 + " " + Caller.ExecutorIDs(t)[0] + " " + t.Topics)));
             TaskControl control = WorkflowContextManager.ManagedContext.GetT<TaskControl>("taskControl", false);
-            Assert.Equal(new[] { "1", "2", "3" }, Assert.Single(control.NextItems).NextItems.ConvertAll(i => i.Data1).ToArray());
+            Assert.Equal(reviews.ConvertAll(t => t.Data1), Assert.Single(control.NextItems).NextItems.ConvertAll(i => i.Data1)); // a skipped instance's item leaves
         }
 
         [Fact]
