@@ -104,8 +104,9 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         {
             Type type = RuntimeResolver.ResolveRuntimeType(name, true);
             MethodInfo methodinfo = type.GetMethod(methodname);
+            ParameterInfo[] parameterInfos = methodinfo.GetParameters();
             object[] values = new object[args.Length];
-            if (methodinfo.GetParameters().Length == args.Length && ServiceInvoker.TryConvert(args, methodinfo.GetParameters(), values))
+            if (parameterInfos.Length == args.Length && ServiceInvoker.TryConvert(args, parameterInfos, values))
                 args = values;
             if (methodinfo.IsStatic)
             {

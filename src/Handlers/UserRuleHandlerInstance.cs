@@ -212,6 +212,8 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             base.ApplyToChildren(task);
             if (task.Prevs.Count == 0)
                 return;
+            if (Context.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", NodeInstance.Node.FullCode)) != null)
+                return;//多实例的每个实例有自己的规则
             Task prev = task.Prevs[0];
 
             for (int i = 0; i < prev.Nexts.Count; i++)
@@ -220,7 +222,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 if (tto == task)
                     continue;
 
-                if (tto.IsNew && task.UnitFCode.Equals(tto.UnitFCode) && Context.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", NodeInstance.Node.FullCode)) == null)
+                if (tto.IsNew && task.UnitFCode.Equals(tto.UnitFCode))
                 {//同级并且没有处理过
                     if (task.Type.Equals(tto.Type) && task.Kind.Equals(tto.Kind)
                         && string.IsNullOrEmpty(tto.URL))
