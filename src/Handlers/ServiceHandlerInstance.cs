@@ -79,20 +79,19 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 if (sb.Length > 0) sb.Append("&");
                 String key = parameters[i].Name;
                 Object val = args[i];
-                sb.Append(HttpUtility.UrlEncode(key) + "=" + HttpUtility.UrlEncode(val.ToString()));
+                sb.Append(HttpUtility.UrlEncode(key) + "=" + HttpUtility.UrlEncode(Convert.ToString(val)));
             }
 
             byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
 
             request.ContentLength = bytes.Length;
-            Stream os = request.GetRequestStream();
-            os.Write(bytes, 0, bytes.Length);
-            os.Close();
+            using (Stream os = request.GetRequestStream())
+                os.Write(bytes, 0, bytes.Length);
 
-            System.Net.WebResponse resp = request.GetResponse();
-            StreamReader sr = new StreamReader(resp.GetResponseStream(), Encoding.UTF8);
-            string str = sr.ReadToEnd();
-            sr.Close();
+            string str;
+            using (System.Net.WebResponse resp = request.GetResponse())
+            using (StreamReader sr = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
+                str = sr.ReadToEnd();
             XmlDocument document = new XmlDocument();
             document.XmlResolver = null;
             document.LoadXml(str);

@@ -53,7 +53,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         /// <summary>
         /// 未找到中间任务的规则
         /// </summary>
-        public const string NOT_FOUND_TRANS_RULE = "0000017$NOT_FOUND_TRANS_RULE";
+        public const string NOT_FOUND_TRANS_RULE = "0000018$NOT_FOUND_TRANS_RULE";
 
         /// <summary>
         /// 处理者节点实例为空

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using VALRELIO.Workflow.Process;
 using VALRELIO.Workflow.Scripts;
@@ -345,14 +346,19 @@ namespace VALRELIO.Workflow.ProcessInstances
         private string _state;
 
         /// <summary>
-        /// What the parameters are built from: the keys and variables of the task and of the tasks above it.
+        /// What the parameters are built from: the context data, and the keys, result, remark and variables of the task
+        /// and of the tasks above it.
         /// </summary>
         private string DoGetState()
         {
             StringBuilder state = new StringBuilder();
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            DoLoadActionParameter(data);
+            foreach (KeyValuePair<string, object> pair in data)
+                state.AppendFormat(";{0}={1}#{2}", pair.Key, pair.Value, RuntimeHelpers.GetHashCode(pair.Value));
             for (Task task = DoGetTask(); task != null; task = task.Parent)
             {
-                state.AppendFormat("|{0}={1};{2}={3}", task.Key1, task.Data1, task.Key2, task.Data2);
+                state.AppendFormat("|{0}={1};{2}={3};{4};{5}", task.Key1, task.Data1, task.Key2, task.Data2, task.Result, task.Remark);
                 foreach (TaskVariable v in task.Variables)
                     state.AppendFormat(";{0}={1}", v.Name, v.Value);
             }

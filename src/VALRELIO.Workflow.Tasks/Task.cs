@@ -89,6 +89,11 @@ namespace VALRELIO.Workflow.Tasks
 
         public int FinishRage { get; set; }
 
+        /// <summary>
+        /// When the task warns that its limit time is near (the calendar's warning before the limit).
+        /// </summary>
+        public DateTime WarningTime { get; set; }
+
         public bool Temp { get; set; }
 
         public string BackTo { get; set; }
@@ -839,7 +844,10 @@ namespace VALRELIO.Workflow.Tasks
             if (!child.IsParallel || !ChildrenInActive)
                 return;
             if (Status == TaskStatus.Running)
+            {
                 Status = TaskStatus.Active;
+                Executors.FindAll(e => e.Status == TaskStatus.Running).ForEach(e => e.Status = TaskStatus.Active);
+            }
             else if (Active && child.Kind == TaskKind.SubTask && child.Status == TaskStatus.Finish)
                 DoEnd(child.Terminator, TaskStatus.Finish, false, false);
         }

@@ -72,13 +72,15 @@ namespace VALRELIO.Workflow.Tests
             Assert.Equal(new[] { "u3" }, Caller.ExecutorIDs(again));
         }
 
-        [Fact]
-        public void AFalseBackConditionRaisesTheRulesMessage()
+        [Theory]
+        [InlineData("false", "u3")]
+        [InlineData("importNamespace('VALRELIO.Workflow.ProcessInstances').ProcessContextManager.CurrentUserTaskExecutorContainsCU()", "u")] // "u" is only a part of "u3"
+        public void AFalseBackConditionRaisesTheRulesMessage(string condition, string user)
         {
-            var process = ThreeSteps(new BackRule { BackCondition = new Expression("false"), ErrorMessages = new MultiLangExpression("no way back") });
+            var process = ThreeSteps(new BackRule { BackCondition = new Expression(condition), ErrorMessages = new MultiLangExpression("no way back") });
             Task approve = Assert.Single(Caller.Active(ToApprove(process)));
 
-            var error = Assert.ThrowsAny<System.Exception>(() => Act(process, approve, "u3", "back"));
+            var error = Assert.ThrowsAny<System.Exception>(() => Act(process, approve, user, "back"));
             Assert.Contains("no way back", error.Message);
         }
 

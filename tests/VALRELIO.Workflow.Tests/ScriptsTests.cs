@@ -58,6 +58,7 @@ namespace VALRELIO.Workflow.Tests
         {
             var calc = new ScriptTask { Code = "calc", Name = "calc" };
             calc.ScriptHandler.Script.ScriptString = "task.Remark = 'twice ' + (amount * 2)";
+            calc.ScriptHandler.Script.Properties.Add(new Property { ID = "seen", Value = "pi.Task.Remark = remark" });
             calc.ScriptHandler.Script.Properties.Add(new Property { ID = "total", Value = "pi.Task.FindVariableByName('total').Value = String(amount * 2)" });
             var process = Caller.Line("calc", calc, Caller.UserTask("check", "'u1'"));
             process.Properties.Add(new Property { ID = "total", Type = "int", Value = "0" });
@@ -68,6 +69,7 @@ namespace VALRELIO.Workflow.Tests
             Assert.False(done.Active);
             Assert.Equal("twice 42", done.Remark);
             Assert.Equal(42, pi.Task.FindVariableByName("total").GetValue());
+            Assert.Equal("twice 42", pi.Task.Remark); // the remark the script set, not the one its first run saw
             Assert.Equal("check", Assert.Single(Caller.Active(pi)).UnitCode);
         }
 
@@ -113,9 +115,9 @@ namespace VALRELIO.Workflow.Tests
             });
             try
             {
-                RunService(new Service { ServiceMame = string.Format("http://127.0.0.1:{0}/svc", port), MethodName = "Quote", MemberName = "Quote", WebService = true, Parameters = { new ServiceParameter { Name = "id", Value = "data" }, new ServiceParameter { Name = "to", Value = "'Ann & Bob'" } } });
+                RunService(new Service { ServiceMame = string.Format("http://127.0.0.1:{0}/svc", port), MethodName = "Quote", MemberName = "Quote", WebService = true, Parameters = { new ServiceParameter { Name = "id", Value = "data" }, new ServiceParameter { Name = "to", Value = "'Ann & Bob'" }, new ServiceParameter { Name = "note", Value = "null" } } });
                 await server.WaitAsync(TimeSpan.FromSeconds(10));
-                Assert.Equal("/svc/Quote?id=7&to=Ann+%26+Bob", received);
+                Assert.Equal("/svc/Quote?id=7&to=Ann+%26+Bob&note=", received);
             }
             finally
             {

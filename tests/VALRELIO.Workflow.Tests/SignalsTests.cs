@@ -131,7 +131,7 @@ namespace VALRELIO.Workflow.Tests
             Assert.Equal("sup1", Assert.Single(apply.Urgers).ID);
 
             start.Topics = new MultiLangExpression("'Leave ' + 2");
-            start.Calendar = new Calendar { HaveLimit = true, LimitDay = 3 };
+            start.Calendar = new Calendar { HaveLimit = true, LimitDay = 3, HaveWarning = true, WarningDay = 1 };
             rule.Topics = new MultiLangExpression("'Apply ' + 2");
             rule.Priority = new Expression("5");
             rule.UrgerExpression = "'boss:Boss'";
@@ -141,6 +141,7 @@ namespace VALRELIO.Workflow.Tests
 
             Assert.Equal("Leave 2", pi.Task.Topics);
             Assert.True(pi.Task.LimitTime > System.DateTime.Now.AddDays(2));
+            Assert.Equal(pi.Task.LimitTime.AddDays(-1), pi.Task.WarningTime);
             Assert.Equal("Apply 2", apply.Topics);
             Assert.Equal(5, apply.Priority);
             Assert.Equal("F2", apply.Attributes["form"]);

@@ -103,7 +103,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
                 if (value == null)
                 {
-                    if (p.IsInput)
+                    if (p.IsOutput)
                         throw new VALRELIOProcessInstanceException("000002$OUTPUT_VARIABLE_EMPTY", new object[] { this.Node.Name, p.Name });
                     else
                         continue;

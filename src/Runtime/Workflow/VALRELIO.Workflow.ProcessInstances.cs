@@ -193,7 +193,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
                     if (val == null)
                     {
-                        if (property.IsInput)
+                        if (property.IsOutput)
                             throw new VALRELIOProcessInstanceException("000002$OUTPUT_VARIABLE_EMPTY", Node.Name, property.Name);
                     }
                     else

@@ -221,7 +221,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             {
                 string id = excutors[i].ID;
 
-                if (id.Equals(cuFID) || id.Contains(cu) || cuFID.Contains(id))
+                if (id.Equals(cuFID) || StringUtils.GetFileName(id, '/').Equals(cu) || cuFID.StartsWith(id + "/"))
                 {
                     return true;
                 }

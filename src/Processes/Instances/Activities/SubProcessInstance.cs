@@ -80,7 +80,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Activities
                         else
                             if (active && ui.Active)
                                 uis.Add(ui);
-                            else
+                            else if (!active)
                                 uis.Add(ui);
                 }
             }
@@ -107,8 +107,6 @@ namespace VALRELIO.Workflow.ProcessInstances.Activities
         /// </summary>
         private void DoCompleteProcessInstance(NodeInstanceAction action)
         {
-            base.DoComplete(action);
-
             for (int i = 0; i < this.Task.Children.Count; i++)
             {
                 ProcessInstance pi = this.ProcessInstance.TryGetChildByID(this.Task.Children[i].ID);

@@ -113,7 +113,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 			string t = "";
 			string h = "";
 			DoOperateToString(operates, out t,out h);
-			return t;
+			return h;
 		}
 
 		/// <summary>
@@ -283,6 +283,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 				return;
 			DateTime wd = task.LimitTime.AddDays(calendar.WarningDay * -1);
 			wd = wd.AddHours(calendar.WarningHour * -1);
+			task.WarningTime = wd;
 		}
 
 		protected TaskTips DoTipsToTask3(Expression mode, Tasks.Task task , DateTime sdate , DateTime edate)

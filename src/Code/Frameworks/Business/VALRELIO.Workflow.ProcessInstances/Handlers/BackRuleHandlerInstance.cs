@@ -85,7 +85,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             if (string.IsNullOrEmpty(task.ExecutorFullID))
             {
                 for (int j = 0; j < task.Children.Count; j++)
-                    if (task.Children[j].Kind == TaskKind.SubTask && task.Status == TaskStatus.Completed)
+                    if (task.Children[j].Kind == TaskKind.SubTask && task.Children[j].Status == TaskStatus.Completed)
                     {
                         Task cTask = new Task(false);
                         task.Children[j].CloneTo(cTask, true);
@@ -112,6 +112,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 if (rule.ThenAdvanceToUser) newTask.AdvanceTo = Context.GetT<Task>("currentTask", true).ID;
                 TaskTips tips = new TaskTips(true);
                 tips.Mode = rule.Tips;
+                newTask.AddTips(tips);
                 Context.Set(backNode.FullCode + ".task", newTask);
             }
             Context.Set("toNodes", nodes);
