@@ -28,7 +28,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
             item.ExecutionMode = ownerRule.ExecuteMode;
             item.PreemptMode = ownerRule.PreemptMode;
-            this.DoCarlendarToTaskControlItem(ownerRule.Calendar, item);
+            this.DoCalendarToTaskControlItem(ownerRule.Calendar, item);
             base.RuleToTaskControlItem(rule, item);
         }
 
@@ -43,7 +43,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 task.PreemptMode = ownerRule.PreemptMode;
 
             task.FinishRage = ownerRule.FinishRage;
-            this.DoCarlendarToTask(ownerRule.Calendar, task);
+            this.DoCalendarToTask(ownerRule.Calendar, task);
             base.RuleToTask(rule, task);
         }
 
@@ -51,7 +51,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             base.DoRefresh(rule, task);
             BaseUserRule2 ownerRule = (BaseUserRule2)rule;
-            this.DoCarlendarToTask(ownerRule.Calendar, task);
+            this.DoCalendarToTask(ownerRule.Calendar, task);
         }
     }
 }

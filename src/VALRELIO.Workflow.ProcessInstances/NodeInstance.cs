@@ -358,10 +358,10 @@ namespace VALRELIO.Workflow.ProcessInstances
             }
         }
 
-        private void DoSignal(IContext context, string name, object data = null, bool paernt = false, bool listener = false)
+        private void DoSignal(IContext context, string name, object data = null, bool parent = false, bool listener = false)
         {
             DoSelfSignal(context, name, data, listener);
-            if (paernt)
+            if (parent)
                 DoParentSignal(context, name, data, listener);
             if (this is ITaskSupport)
             {
@@ -369,14 +369,14 @@ namespace VALRELIO.Workflow.ProcessInstances
                 if (name.Equals("complete")) // 子任务完成
                 {
                     if (task.Status == TaskStatus.Running)
-                        DoSignal(context, "finish", data, paernt, true);
+                        DoSignal(context, "finish", data, parent, true);
                 }
             }
         }
 
-        public virtual void ReallySignal(IContext context, string name, object data = null, bool paernt = false, bool listener = false)
+        public virtual void ReallySignal(IContext context, string name, object data = null, bool parent = false, bool listener = false)
         {
-            DoSignal(context, name, data, paernt, listener);
+            DoSignal(context, name, data, parent, listener);
         }
 
         /// <summary>

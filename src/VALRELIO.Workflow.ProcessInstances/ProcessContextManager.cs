@@ -71,7 +71,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         }
         #endregion
 
-        #region Uunit
+        #region Unit
 
         public static Unit TryGetUnit(IContext context = null)
         {
@@ -174,7 +174,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             if (executors.Count == 0)
             {
                 //取item的executor
-                TaskControlItem item = TryGetTaskControlIteml();
+                TaskControlItem item = TryGetTaskControlItem();
 
                 if (item == null)
                 {
@@ -190,11 +190,11 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         public static bool CurrentUserTaskExecutorIsCU()
         {
-            List<TaskExecutor> excutors = GetCurrentUserTaskExecutor();
+            List<TaskExecutor> executors = GetCurrentUserTaskExecutor();
 
-            if (excutors.Count == 1)
+            if (executors.Count == 1)
             {
-                string id = StringUtils.GetFileName(excutors[0].ID, '/');
+                string id = StringUtils.GetFileName(executors[0].ID, '/');
                 string cu = StringUtils.GetFileName(GetCurrentUserFID(), '/');
 
                 return id.Equals(cu);
@@ -205,21 +205,21 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         public static bool CurrentUserTaskExecutorIsNULL()
         {
-            List<TaskExecutor> excutors = GetCurrentUserTaskExecutor();
-            return excutors.Count == 0;
+            List<TaskExecutor> executors = GetCurrentUserTaskExecutor();
+            return executors.Count == 0;
         }
 
         public static bool CurrentUserTaskExecutorContainsCU()
         {
-            List<TaskExecutor> excutors = GetCurrentUserTaskExecutor();
+            List<TaskExecutor> executors = GetCurrentUserTaskExecutor();
 
             String cuFID = GetCurrentUserFID();
 
             string cu = StringUtils.GetFileName(GetCurrentUserFID(), '/');
 
-            for (int i = 0; i < excutors.Count; i++)
+            for (int i = 0; i < executors.Count; i++)
             {
-                string id = excutors[i].ID;
+                string id = executors[i].ID;
 
                 if (id.Equals(cuFID) || StringUtils.GetFileName(id, '/').Equals(cu) || cuFID.StartsWith(id + "/"))
                 {

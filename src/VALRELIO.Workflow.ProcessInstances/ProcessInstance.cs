@@ -62,7 +62,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 AddType(typeof(UnitCompleteHandler), typeof(UnitCompleteHandlerInstance));
                 AddType(typeof(UnitComplete2Handler), typeof(UnitComplete2HandlerInstance));
                 AddType(typeof(SkipHandler), typeof(SkipHandlerInstance));
-                AddType(typeof(MultiInstanceHandler), typeof(MultiInstnaceHandlerInstance));
+                AddType(typeof(MultiInstanceHandler), typeof(MultiInstanceHandlerInstance));
                 AddType(typeof(ProcessInitHandler), typeof(ProcessInitHandlerInstance));
                 AddType(typeof(ProcessCompleteHandler), typeof(ProcessCompleteHandlerInstance));
                 AddType(typeof(StartRuleHandler), typeof(StartRuleHandlerInstance));
@@ -527,7 +527,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             return token;
         }
 
-        public List<TaskVariable> GetOuputVariables()
+        public List<TaskVariable> GetOutputVariables()
         {
             TaskToken token = new TaskToken(true);
             DoOutputVariable(token);

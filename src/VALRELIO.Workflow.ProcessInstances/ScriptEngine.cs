@@ -147,22 +147,22 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         private void DoLoadMultiInstanceParameter(Dictionary<string, object> parameters)
         {
-            MultiInstanceObject miObjct = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", this.NodeInstance.Node.FullCode), true);
-            if (miObjct == null)
+            MultiInstanceObject miObject = WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<MultiInstanceObject>(string.Format("{0}.MIObjct", this.NodeInstance.Node.FullCode), true);
+            if (miObject == null)
                 return;
 
             if (parameters.ContainsKey("MultiInstanceObject"))
             { }
             else
-                parameters.Add("MultiInstanceObject", miObjct);
+                parameters.Add("MultiInstanceObject", miObject);
 
-            if (string.IsNullOrEmpty(miObjct.DataObjectKey))
+            if (string.IsNullOrEmpty(miObject.DataObjectKey))
                 return;
 
-            if (parameters.ContainsKey(miObjct.DataObjectKey))
+            if (parameters.ContainsKey(miObject.DataObjectKey))
             { }
             else
-                parameters.Add(miObjct.DataObjectKey, miObjct.DataObject);
+                parameters.Add(miObject.DataObjectKey, miObject.DataObject);
         }
 
         private Task DoGetTask()
@@ -328,13 +328,13 @@ namespace VALRELIO.Workflow.ProcessInstances
                 return ;
             }
 
-            string[] successs;
+            string[] successes;
             if (success.Contains(','))
             {
-                successs = success.Split(',');
-                for (int idx = 0; idx < successs.Length; idx++)
+                successes = success.Split(',');
+                for (int idx = 0; idx < successes.Length; idx++)
                 {
-                    this._entities.Remove(successs[idx]);
+                    this._entities.Remove(successes[idx]);
                 }
             }
             else

@@ -47,7 +47,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 return;
             }
 
-            instance.Task.AddPervTask(_tokens[0].FromTask); 
+            instance.Task.AddPrevTask(_tokens[0].FromTask); 
             var token = _tokens[_tokens.Count - 1];
             instance.ReallyStart(token);
         }

@@ -209,7 +209,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 ti.Start(nextToken);
         }
 
-        private List<SequenceFlow> DoSrotFlows(List<SequenceFlow> flows)
+        private List<SequenceFlow> DoSortFlows(List<SequenceFlow> flows)
         {
             List<SequenceFlow> result = new List<SequenceFlow>();
 
@@ -246,7 +246,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             List<SequenceFlow> flows;
             if (this.Unit.OutputFlows.Count > 1)
-                flows = this.DoSrotFlows(this.Unit.OutputFlows);
+                flows = this.DoSortFlows(this.Unit.OutputFlows);
             else
                 flows = this.Unit.OutputFlows;
 

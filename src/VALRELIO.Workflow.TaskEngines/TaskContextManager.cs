@@ -51,7 +51,7 @@ namespace VALRELIO.Workflow.TaskEngines
             return Current.TryGetT<Task>("nodeTask", true);
         }
 
-        public static TaskControlItem TryGetTaskControlIteml()
+        public static TaskControlItem TryGetTaskControlItem()
         {
             return Current.TryGetT<TaskControlItem>("taskControlItem", true);
         }

@@ -260,7 +260,7 @@ namespace VALRELIO.Workflow.Tasks
         /// Records prev as a predecessor (and this as its next); null forgets the predecessors of this task
         /// (their Nexts keep the history).
         /// </summary>
-        public void AddPervTask(Task prev)
+        public void AddPrevTask(Task prev)
         {
             if (prev == null)
             {
@@ -422,7 +422,7 @@ namespace VALRELIO.Workflow.Tasks
         /// Drops what belonged to this instance only (after a clone): result, remark, back/advance targets,
         /// executors, terminator, tips and prophets.
         /// </summary>
-        public void ClearPrivtateAttributes()
+        public void ClearPrivateAttributes()
         {
             Result = null;
             Remark = null;

@@ -27,6 +27,6 @@ namespace VALRELIO.Workflow.Tasks
 
         public string Content { get; set; }
 
-        public string Hokey { get; set; }
+        public string Hotkey { get; set; }
     }
 }

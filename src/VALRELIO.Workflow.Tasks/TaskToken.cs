@@ -70,7 +70,7 @@ namespace VALRELIO.Workflow.Tasks
             Consumer = consumer;
             Active = false;
             if (consumer != null && FromTask != null)
-                consumer.AddPervTask(FromTask);
+                consumer.AddPrevTask(FromTask);
         }
     }
 }

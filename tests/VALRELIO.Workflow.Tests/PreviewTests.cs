@@ -39,7 +39,7 @@ namespace VALRELIO.Workflow.Tests
         {
             WorkflowContextManager.ManagedContext.Set("taskControlItem", item);
             UnitInstance ui = pi.CreateUnitInstance(pi.Process.TryGetUnitByID(unit, false));
-            ui.Task.AddPervTask(pi.Task.Children.FindLast(t => t.UnitFCode == item.UnitFCode && t != ui.Task));
+            ui.Task.AddPrevTask(pi.Task.Children.FindLast(t => t.UnitFCode == item.UnitFCode && t != ui.Task));
             ui.Start();
             return item.NextItems.Find(i => i.UnitCode == unit);
         }

@@ -78,7 +78,7 @@ namespace VALRELIO.Workflow.Tests
         {
             var orders = new Orders();
             ServiceFactory.Register("Order", orders);
-            RunService(new Service { ServiceMame = "Order", MethodName = "Ship", Parameters = { new ServiceParameter { Name = "id", Value = "data" }, new ServiceParameter { Name = "to", Value = "'Ann'" } } });
+            RunService(new Service { ServiceName = "Order", MethodName = "Ship", Parameters = { new ServiceParameter { Name = "id", Value = "data" }, new ServiceParameter { Name = "to", Value = "'Ann'" } } });
             Assert.Equal("7 to Ann", orders.Shipped);
         }
 
@@ -89,7 +89,7 @@ namespace VALRELIO.Workflow.Tests
         public void AServiceTaskCallsAMethodOfATypeNamedByString(string method, string parameter, string called)
         {
             _called = null;
-            RunService(new Service { ServiceMame = typeof(ScriptsTests).FullName, MethodName = method, MemberName = method, DllService = true, Parameters = { new ServiceParameter { Name = "s", Value = parameter } } });
+            RunService(new Service { ServiceName = typeof(ScriptsTests).FullName, MethodName = method, MemberName = method, DllService = true, Parameters = { new ServiceParameter { Name = "s", Value = parameter } } });
             Assert.Equal(called, _called);
         }
 
@@ -115,7 +115,7 @@ namespace VALRELIO.Workflow.Tests
             });
             try
             {
-                RunService(new Service { ServiceMame = string.Format("http://127.0.0.1:{0}/svc", port), MethodName = "Quote", MemberName = "Quote", WebService = true, Parameters = { new ServiceParameter { Name = "id", Value = "data" }, new ServiceParameter { Name = "to", Value = "'Ann & Bob'" }, new ServiceParameter { Name = "note", Value = "null" } } });
+                RunService(new Service { ServiceName = string.Format("http://127.0.0.1:{0}/svc", port), MethodName = "Quote", MemberName = "Quote", WebService = true, Parameters = { new ServiceParameter { Name = "id", Value = "data" }, new ServiceParameter { Name = "to", Value = "'Ann & Bob'" }, new ServiceParameter { Name = "note", Value = "null" } } });
                 await server.WaitAsync(TimeSpan.FromSeconds(10));
                 Assert.Equal("/svc/Quote?id=7&to=Ann+%26+Bob&note=", received);
             }

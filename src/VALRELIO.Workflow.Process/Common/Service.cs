@@ -3,11 +3,11 @@ using System.Collections.Generic;
 namespace VALRELIO.Workflow.Process.Common
 {
     /// <summary>
-    /// A service call: an entity service (ServiceMame + MethodName), a web service or a DLL type (ServiceMame + MemberName).
+    /// A service call: an entity service (ServiceName + MethodName), a web service or a DLL type (ServiceName + MemberName).
     /// </summary>
     public class Service
     {
-        public string ServiceMame { get; set; }
+        public string ServiceName { get; set; }
 
         public string MethodName { get; set; }
 

@@ -15,6 +15,6 @@ namespace VALRELIO.Workflow.Process.Events
         /// <summary>
         /// Force-complete the whole process.
         /// </summary>
-        public bool TerminatProcess { get; set; }
+        public bool TerminateProcess { get; set; }
     }
 }

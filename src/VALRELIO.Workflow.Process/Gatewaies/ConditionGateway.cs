@@ -13,7 +13,7 @@ namespace VALRELIO.Workflow.Process.Gatewaies
 
         public Unit FalseUnit { get; set; }
 
-        public SequenceFlow GetOuputFlowByToUnit(Unit to)
+        public SequenceFlow GetOutputFlowByToUnit(Unit to)
         {
             return OutputFlows.Find(f => f.Target == to);
         }

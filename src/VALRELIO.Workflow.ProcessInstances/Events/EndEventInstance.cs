@@ -34,7 +34,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Events
                 }
             }
 
-            if (this.EndEvent.TerminatProcess)
+            if (this.EndEvent.TerminateProcess)
                 this.ProcessInstance.ReallyComplete(null);
             else
                 this.ProcessInstance.Complete(null);

@@ -19,9 +19,9 @@ namespace VALRELIO.Workflow.ProcessInstances.Gatewaies
             {
                 to = new List<Node>();
                 if (this.RunScript<bool>(this.ConditionGateway.Condition.Value))
-                    to.Add(this.ConditionGateway.GetOuputFlowByToUnit(this.ConditionGateway.TrueUnit));
+                    to.Add(this.ConditionGateway.GetOutputFlowByToUnit(this.ConditionGateway.TrueUnit));
                 else
-                    to.Add(this.ConditionGateway.GetOuputFlowByToUnit(this.ConditionGateway.FalseUnit));
+                    to.Add(this.ConditionGateway.GetOutputFlowByToUnit(this.ConditionGateway.FalseUnit));
 
                 action.ToNodes = to;
             }

@@ -28,7 +28,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             task.Parent = pTask;
             task.Type = pTask.Type;
             Task pre = pTask.Children[pTask.Children.Count - 1];
-            task.AddPervTask(pre);//Pre
+            task.AddPrevTask(pre);//Pre
 
             return DoPredefined3(ui);
         }

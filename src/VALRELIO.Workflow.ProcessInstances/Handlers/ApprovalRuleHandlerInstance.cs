@@ -65,7 +65,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         
 
-        public static string ApprovalToStr(Approval approval, out string defaultReamrk, out string defaultResult)
+        public static string ApprovalToStr(Approval approval, out string defaultRemark, out string defaultResult)
         {
             ApprovalJsonObject json = new ApprovalJsonObject();
             json.MustRemark = approval.MustRemark;
@@ -76,7 +76,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 if (item.Selected) json.Selected = item.Values.GetValue("");
                 json.Items.Add(item.Values.GetValue(""));
             }
-            defaultReamrk = approval.Remark.GetValue("");
+            defaultRemark = approval.Remark.GetValue("");
             defaultResult = json.Selected;
             string result = JSONHelper.SerializeToJsonString(json);
             return result;

@@ -78,7 +78,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         {
             Task newTask = new Task(false);
             task.CloneForNew(newTask);
-            newTask.ClearPrivtateAttributes();
+            newTask.ClearPrivateAttributes();
             newTask.Name = "退回：" + newTask.Name;
             newTask.BackTo = task.ID;
             if (!executor) return newTask;

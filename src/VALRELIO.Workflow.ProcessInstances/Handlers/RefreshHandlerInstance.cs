@@ -31,7 +31,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         }
 
-        private void DoRereshTask(NodeInstance ni, Task task, RuleHandler handler)
+        private void DoRefreshTask(NodeInstance ni, Task task, RuleHandler handler)
         {
             NodeInstanceAction.NodeInstance = ni;
             RuleHandlerInstance rhi = (RuleHandlerInstance)ProcessInstance.CreateHandlerExecutor(handler);
@@ -59,7 +59,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private void DoRefreshProcessInstance(ProcessInstance pi)
         {
-            DoRereshTask(pi, pi.Task, pi.Process.StartRuleHandler);
+            DoRefreshTask(pi, pi.Task, pi.Process.StartRuleHandler);
             List<NodeInstance> nis = pi.NodeInstanceList;
             for (int i = 0; i < nis.Count; i++)
             {
@@ -68,7 +68,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 {
                     Task task = ((ITaskSupport)ni).Task;
                     if (ni.Node is ITaskRuleSupport)
-                        DoRereshTask(ni, task, ((ITaskRuleSupport)ni.Node).GetTaskRuleHandler());
+                        DoRefreshTask(ni, task, ((ITaskRuleSupport)ni.Node).GetTaskRuleHandler());
                     DoRefreshSubProcessInstance(pi, task);
                 }
             }

@@ -247,7 +247,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 		/// </summary>
 		/// <param name="calendar">日历对象。</param>
 		/// <param name="item">任务控制项对象。</param>
-		protected virtual void DoCarlendarToTaskControlItem(Calendar calendar, TaskControlItem item)
+		protected virtual void DoCalendarToTaskControlItem(Calendar calendar, TaskControlItem item)
 		{
 			if (!calendar.HaveLimit)
 				return;
@@ -268,7 +268,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 		/// </summary>
 		/// <param name="calendar">日历对象。</param>
 		/// <param name="task">任务对象。</param>
-		protected virtual void DoCarlendarToTask(Calendar calendar, Tasks.Task task)
+		protected virtual void DoCalendarToTask(Calendar calendar, Tasks.Task task)
 		{
 			if (!calendar.HaveLimit)
 				return;
@@ -332,9 +332,9 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 			target.Content = RunScript<string>(tips.Content.GetValue(""));
 			if (string.IsNullOrEmpty(target.Content))
 				target.Content = task.Content;
-			target.Hokey = DoOperateToString2(tips.Operates);
-			if (string.IsNullOrEmpty(target.Hokey))
-				target.Hokey = task.Hotkey;
+			target.Hotkey = DoOperateToString2(tips.Operates);
+			if (string.IsNullOrEmpty(target.Hotkey))
+				target.Hotkey = task.Hotkey;
 			return target;
 		}
 

@@ -119,27 +119,27 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private object DoEntityService(List<Object> parameters)
         {
-            IGenericServiceInvoker invoker = ServiceFactory.GetServiceInvoker(this.Service.ServiceMame);
+            IGenericServiceInvoker invoker = ServiceFactory.GetServiceInvoker(this.Service.ServiceName);
             object result = invoker.Invoke(this.Service.MethodName, parameters.ToArray());
             return result;
         }
 
         private object DoWebService(List<Object> parameters)
         {
-            object result = ServiceHandlerInstance.InvokeWebService(this.Service.ServiceMame, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
+            object result = ServiceHandlerInstance.InvokeWebService(this.Service.ServiceName, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
             return result;
 
         }
         private object DoDllService(List<Object> parameters)
         {
-            object result = ServiceHandlerInstance.InvokeDllService(this.Service.ServiceMame, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
+            object result = ServiceHandlerInstance.InvokeDllService(this.Service.ServiceName, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
             return result;
         }
         #endregion
 
         protected override void DoDoing()
         {
-            if (string.IsNullOrEmpty(this.Service.ServiceMame) || string.IsNullOrEmpty(this.Service.MethodName))
+            if (string.IsNullOrEmpty(this.Service.ServiceName) || string.IsNullOrEmpty(this.Service.MethodName))
                 return;
 
             object result = null;

@@ -56,7 +56,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             item.Content = instance.Task.Content;
             item.Priority = instance.Task.Priority;
 
-            this.DoCarlendarToTaskControlItem(startRule.Calendar, item);
+            this.DoCalendarToTaskControlItem(startRule.Calendar, item);
 
             this.Context.Parent.Set("startRule", startRule);
 
@@ -75,7 +75,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             this.DoInitTask2(startRule, instance.Task);
 
             this.DoTaskAttributeToTask(startRule.PIAttributes, instance.Task);
-            this.DoCarlendarToTask(startRule.Calendar, instance.Task);
+            this.DoCalendarToTask(startRule.Calendar, instance.Task);
             this.DoUrgerToTask(startRule.UrgerExpression, instance.Task);
         
         }
@@ -99,7 +99,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
             task.Priority = this.RunScriptByInt(rule.Priority);
             this.DoTaskAttributeToTask(rule.PIAttributes, task);
-            this.DoCarlendarToTask(rule.Calendar, task);
+            this.DoCalendarToTask(rule.Calendar, task);
             this.DoUrgerToTask2(rule.UrgerExpression, task);
         }
     }

@@ -27,7 +27,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             task.Type = pTask.Type;
             Task pre = pTask.Children[pTask.Children.Count - 1];
 
-            task.AddPervTask(pre);
+            task.AddPrevTask(pre);
             return DoPredefined3(ui);
         }
 

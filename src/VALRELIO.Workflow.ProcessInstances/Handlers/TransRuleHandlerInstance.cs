@@ -90,11 +90,11 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             Task thisTask = new Task(false);
             task.CloneForNew(thisTask);
 
-            thisTask.ClearPrivtateAttributes();
+            thisTask.ClearPrivateAttributes();
             thisTask.Init();
 
             thisTask.Parent = task.Parent; //必须先设置，要不属性会没法继承
-            thisTask.AddPervTask(task);
+            thisTask.AddPrevTask(task);
             task.Complete2(TaskRunTimeEngine.Executor, TaskStatus.Advanced); // the sender hands his task on
 
             item.Type = task.Type;
@@ -111,8 +111,8 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                     if (task.Nexts[i] == thisTask)
                         continue;
 
-                    task.Nexts[i].AddPervTask(null);
-                    task.Nexts[i].AddPervTask(thisTask);
+                    task.Nexts[i].AddPrevTask(null);
+                    task.Nexts[i].AddPrevTask(thisTask);
                 }
             }
 

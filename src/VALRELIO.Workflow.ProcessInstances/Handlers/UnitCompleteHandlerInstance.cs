@@ -46,7 +46,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             }
         }
 
-        private List<Node> TaskControItemsToNodes(List<TaskControlItem> items)
+        private List<Node> TaskControlItemsToNodes(List<TaskControlItem> items)
         {
             List<Node> list = new List<Node>();
             for (int i = 0; i < items.Count; i++)
@@ -74,7 +74,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 return null;
             }
             TaskControlItem item = this.NodeTaskControlItem;
-            List<Node> nodes = TaskControItemsToNodes(item.Nexts);
+            List<Node> nodes = TaskControlItemsToNodes(item.Nexts);
 
             return nodes;
         }

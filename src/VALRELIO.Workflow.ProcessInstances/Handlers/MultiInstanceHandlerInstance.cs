@@ -13,9 +13,9 @@ using actions = VALRELIO.Workflow.Process.Actions.Action;
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers
 {
-    public class MultiInstnaceHandlerInstance : HandlerInstance
+    public class MultiInstanceHandlerInstance : HandlerInstance
     {
-        public MultiInstnaceHandlerInstance()
+        public MultiInstanceHandlerInstance()
         {
             _actions.Add("advance");
             _actions.Add("advanceQuery");
@@ -95,7 +95,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 { }
                 else if (ni is ITaskSupport)
                 {
-                    ((ITaskSupport)ni).Task.AddPervTask(tt.FromTask);
+                    ((ITaskSupport)ni).Task.AddPrevTask(tt.FromTask);
                 }
                 ni.Start(tt);
             }
