@@ -38,7 +38,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             Node node1 = TryGetNode();
             if (node1 == null)
             {
-                throw new VALRELIOProcessInstanceException("000012$NOT_FOUND_NODE_IN_CONTEXT");
+                throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_NODE_IN_CONTEXT);
             }
             return node1;
         }
@@ -67,7 +67,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             {
                 return (UnitInstance)nodeInstance;
             }
-            throw new VALRELIOProcessInstanceException("000013$NOT_FOUND_NODE_INSTANCE_IN_CONTEXT");
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_NODE_INSTANCE_IN_CONTEXT);
         }
         #endregion
 
@@ -91,7 +91,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             Unit node1 = TryGetUnit(context);
             if (node1 == null)
             {
-                throw new VALRELIOProcessInstanceException("000012$NOT_FOUND_NODE_IN_CONTEXT");
+                throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_NODE_IN_CONTEXT);
             }
 
             return node1;
@@ -131,7 +131,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             Process.Process gp = TryGetProcess();
             if (gp == null)
             {
-                throw new VALRELIOProcessInstanceException("000014$NOT_FOUND_PROCESS_IN_CONTEXT");
+                throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_PROCESS_IN_CONTEXT);
             }
             return gp;
         }

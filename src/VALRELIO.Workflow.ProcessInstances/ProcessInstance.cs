@@ -161,7 +161,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                     if (val == null)
                     {
                         if (property.IsInput)
-                            throw new VALRELIOProcessInstanceException("000001$INPUT_VARIABLE_EMPTY", Node.Name, property.Name);
+                            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.INPUT_VARIABLE_EMPTY, Node.Name, property.Name);
                     }
                     else
                     {
@@ -194,7 +194,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                     if (val == null)
                     {
                         if (property.IsOutput)
-                            throw new VALRELIOProcessInstanceException("000002$OUTPUT_VARIABLE_EMPTY", Node.Name, property.Name);
+                            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.OUTPUT_VARIABLE_EMPTY, Node.Name, property.Name);
                     }
                     else
                     {
@@ -336,7 +336,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             }
             else
             {
-                throw new VALRELIOProcessInstanceException("000003$UNKNOW_HANDLER_TYPE", handler.GetType().ToString());
+                throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.UNKNOW_HANDLER_TYPE, handler.GetType().ToString());
             }
         }
 
@@ -365,7 +365,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             }
             else
             {
-                throw new VALRELIOProcessInstanceException("000004$UNKNOW_UNIT_TYPE", node.GetType().ToString());
+                throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.UNKNOW_UNIT_TYPE, node.GetType().ToString());
             }
 
             instance.ProcessInstance = this;
@@ -479,7 +479,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             T instance = this.TryGetNodeInstanceByID<T>(id, inTree);
             if (instance == null)
             {
-                throw new VALRELIOProcessInstanceException("000005$NOT_FOUND_NODE_INSTANCE", id);
+                throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_NODE_INSTANCE, id);
             }
 
             return instance;

@@ -73,7 +73,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 if (value == null)
                 {
                     if (p.IsInput)
-                        throw new VALRELIOProcessInstanceException("000001$INPUT_VARIABLE_EMPTY", new object[] { this.Node.Name, p.Name });
+                        throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.INPUT_VARIABLE_EMPTY, new object[] { this.Node.Name, p.Name });
                     else
                         continue;
                 }
@@ -104,7 +104,7 @@ namespace VALRELIO.Workflow.ProcessInstances
                 if (value == null)
                 {
                     if (p.IsOutput)
-                        throw new VALRELIOProcessInstanceException("000002$OUTPUT_VARIABLE_EMPTY", new object[] { this.Node.Name, p.Name });
+                        throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.OUTPUT_VARIABLE_EMPTY, new object[] { this.Node.Name, p.Name });
                     else
                         continue;
                 }

@@ -146,7 +146,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         #endregion
         protected override void DoNotMatchRule()
         {
-            throw new VALRELIOProcessInstanceException("000007$NOT_FOUND_ADVANCE_RULE", new object[] { NodeInstance.Node.Name });
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_ADVANCE_RULE, new object[] { NodeInstance.Node.Name });
         }
     }
 }

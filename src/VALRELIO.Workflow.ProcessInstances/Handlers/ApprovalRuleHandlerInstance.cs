@@ -60,7 +60,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoNotMatchRule()
         {
-            throw new VALRELIOProcessInstanceException("0000015$NOT_FOUND_APPROVAL_RULE",new object[]{NodeInstance.Node.Name});
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_APPROVAL_RULE,new object[]{NodeInstance.Node.Name});
         }
 
         

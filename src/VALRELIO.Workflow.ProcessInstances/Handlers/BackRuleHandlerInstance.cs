@@ -186,7 +186,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoNotMatchRule()
         {
-            throw new VALRELIOProcessInstanceException("000008$NOT_FOUND_BACK_RULE",new object[]{NodeInstance.Node.Name});
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_BACK_RULE,new object[]{NodeInstance.Node.Name});
         }
 
 

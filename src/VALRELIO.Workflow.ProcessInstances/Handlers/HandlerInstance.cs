@@ -315,7 +315,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 			{
 				if (NodeInstance is ITaskSupport)
 					return ((ITaskSupport)NodeInstance).Task;
-				throw new VALRELIOProcessInstanceException("0000017$NODE_NOT_TASK", new object[]{NodeInstance.Node.Name});
+				throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NODE_NOT_TASK, new object[]{NodeInstance.Node.Name});
 			}
 		}
 		public UnitInstance UnitInstance
@@ -324,10 +324,10 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 			{
 				NodeInstance node = NodeInstance;
 				if (node == null)
-					throw new VALRELIOProcessInstanceException("000010$NULL_HANDLER_NODE_INSTANCE", new object[]{GetType().ToString()});
+					throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NULL_HANDLER_NODE_INSTANCE, new object[]{GetType().ToString()});
 				if (node is UnitInstance)
 					return (UnitInstance)node;
-				throw new VALRELIOProcessInstanceException("000011$UNKNOW_HANDLER_NODE_INSTANCE", new object[]{GetType().ToString() , node.GetType().ToString()});
+				throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.UNKNOW_HANDLER_NODE_INSTANCE, new object[]{GetType().ToString() , node.GetType().ToString()});
 			}
 		}
         /// <summary>

@@ -82,7 +82,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoNotMatchRule()
         {
-            throw new VALRELIOProcessInstanceException("000009$NOT_FOUND_START_RULE", new object[] { this.NodeInstance.Node.Name });
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_START_RULE, new object[] { this.NodeInstance.Node.Name });
         }
 
         public void Refresh(VALRELIO.Workflow.Common.Actions.IHandler handler, Task task)

@@ -245,7 +245,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoNotMatchRule()
         {
-            throw new VALRELIOProcessInstanceException("000006$NOT_FOUND_USER_RULE", NodeInstance.Node.Name);
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_USER_RULE, NodeInstance.Node.Name);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoNotMatchRule()
         {
-            throw new VALRELIOProcessInstanceException("0000016$NOT_FOUND_VOTE_RULE", NodeInstance.Node.Name);
+            throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_VOTE_RULE, NodeInstance.Node.Name);
         }
 
         public static string VoteToStr(Vote vote, out string selected)
