@@ -143,34 +143,34 @@ namespace VALRELIO.Workflow.Tasks
             CopyExecutors(Urgers, target.Urgers);
         }
 
-        protected virtual void DoCopyAttributeTo(BaseTask t, bool o)
+        protected virtual void DoCopyAttributeTo(BaseTask target, bool overwrite)
         {
-            t._name = Pick(t._name, _name, o);
-            t.Topics = Pick(t.Topics, Topics, o);
-            t.Content = Pick(t.Content, Content, o);
-            t.Priority = Pick(t.Priority, Priority, o);
-            t._type = Pick(t._type, _type, o);
-            t._kind = Pick(t._kind, _kind, o);
-            t._messageKind = Pick(t._messageKind, _messageKind, o);
-            t.TipsMode = Pick(t.TipsMode, TipsMode, o);
-            t._executionMode = Pick(t._executionMode, _executionMode, o);
-            t._preemptMode = Pick(t._preemptMode, _preemptMode, o);
-            if (LimitTime != DateTime.MinValue && (o || t.LimitTime == DateTime.MinValue))
-                t.LimitTime = LimitTime;
-            t.Trigger = Pick(t.Trigger, Trigger, o);
-            t.Hotkey = Pick(t.Hotkey, Hotkey, o);
-            t.AdvanceTo = Pick(t.AdvanceTo, AdvanceTo, o);
-            t.AdvanceToDefault = t.AdvanceToDefault || AdvanceToDefault;
-            t.ProcessCode = Pick(t.ProcessCode, ProcessCode, o);
-            t.ProcessName = Pick(t.ProcessName, ProcessName, o);
-            t.ProcessVersion = Pick(t.ProcessVersion, ProcessVersion, o);
-            t.UnitCode = Pick(t.UnitCode, UnitCode, o);
-            t.UnitName = Pick(t.UnitName, UnitName, o);
-            t.Key1 = Pick(t.Key1, Key1, o);
-            t.Data1 = Pick(t.Data1, Data1, o);
+            target._name = Pick(target._name, _name, overwrite);
+            target.Topics = Pick(target.Topics, Topics, overwrite);
+            target.Content = Pick(target.Content, Content, overwrite);
+            target.Priority = Pick(target.Priority, Priority, overwrite);
+            target._type = Pick(target._type, _type, overwrite);
+            target._kind = Pick(target._kind, _kind, overwrite);
+            target._messageKind = Pick(target._messageKind, _messageKind, overwrite);
+            target.TipsMode = Pick(target.TipsMode, TipsMode, overwrite);
+            target._executionMode = Pick(target._executionMode, _executionMode, overwrite);
+            target._preemptMode = Pick(target._preemptMode, _preemptMode, overwrite);
+            if (LimitTime != DateTime.MinValue && (overwrite || target.LimitTime == DateTime.MinValue))
+                target.LimitTime = LimitTime;
+            target.Trigger = Pick(target.Trigger, Trigger, overwrite);
+            target.Hotkey = Pick(target.Hotkey, Hotkey, overwrite);
+            target.AdvanceTo = Pick(target.AdvanceTo, AdvanceTo, overwrite);
+            target.AdvanceToDefault = target.AdvanceToDefault || AdvanceToDefault;
+            target.ProcessCode = Pick(target.ProcessCode, ProcessCode, overwrite);
+            target.ProcessName = Pick(target.ProcessName, ProcessName, overwrite);
+            target.ProcessVersion = Pick(target.ProcessVersion, ProcessVersion, overwrite);
+            target.UnitCode = Pick(target.UnitCode, UnitCode, overwrite);
+            target.UnitName = Pick(target.UnitName, UnitName, overwrite);
+            target.Key1 = Pick(target.Key1, Key1, overwrite);
+            target.Data1 = Pick(target.Data1, Data1, overwrite);
             foreach (var a in Attributes)
-                if (o || !t.Attributes.ContainsKey(a.Key))
-                    t.Attributes[a.Key] = a.Value;
+                if (overwrite || !target.Attributes.ContainsKey(a.Key))
+                    target.Attributes[a.Key] = a.Value;
         }
 
         protected static string Pick(string target, string source, bool overwrite)

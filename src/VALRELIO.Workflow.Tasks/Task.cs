@@ -157,19 +157,19 @@ namespace VALRELIO.Workflow.Tasks
                 parent.Children.Add(this);
         }
 
-        protected virtual void DoInherit(Task p)
+        protected virtual void DoInherit(Task parent)
         {
-            ProcessCode = Pick(ProcessCode, p.ProcessCode, false);
-            ProcessName = Pick(ProcessName, p.ProcessName, false);
-            ProcessVersion = Pick(ProcessVersion, p.ProcessVersion, false);
-            ModuleFCode = Pick(ModuleFCode, p.ModuleFCode, false);
-            ModuleFName = Pick(ModuleFName, p.ModuleFName, false);
-            FlowID = Pick(FlowID, p.FlowID, false);
-            Key1 = Pick(Key1, p.Key1, false);
-            Data1 = Pick(Data1, p.Data1, false);
-            Key2 = Pick(Key2, p.Key2, false);
-            Data2 = Pick(Data2, p.Data2, false);
-            foreach (var a in p.Attributes)
+            ProcessCode = Pick(ProcessCode, parent.ProcessCode, false);
+            ProcessName = Pick(ProcessName, parent.ProcessName, false);
+            ProcessVersion = Pick(ProcessVersion, parent.ProcessVersion, false);
+            ModuleFCode = Pick(ModuleFCode, parent.ModuleFCode, false);
+            ModuleFName = Pick(ModuleFName, parent.ModuleFName, false);
+            FlowID = Pick(FlowID, parent.FlowID, false);
+            Key1 = Pick(Key1, parent.Key1, false);
+            Data1 = Pick(Data1, parent.Data1, false);
+            Key2 = Pick(Key2, parent.Key2, false);
+            Data2 = Pick(Data2, parent.Data2, false);
+            foreach (var a in parent.Attributes)
                 if (!Attributes.ContainsKey(a.Key))
                     Attributes[a.Key] = a.Value;
         }
@@ -395,26 +395,26 @@ namespace VALRELIO.Workflow.Tasks
             Tips.Add(tips);
         }
 
-        protected override void DoCopyAttributeTo(BaseTask target, bool o)
+        protected override void DoCopyAttributeTo(BaseTask target, bool overwrite)
         {
-            base.DoCopyAttributeTo(target, o);
+            base.DoCopyAttributeTo(target, overwrite);
             Task t = target as Task;
             if (t == null)
                 return;
-            t.FlowID = Pick(t.FlowID, FlowID, o);
-            t.ModuleFCode = Pick(t.ModuleFCode, ModuleFCode, o);
-            t.ModuleFName = Pick(t.ModuleFName, ModuleFName, o);
-            t.UnitType = Pick(t.UnitType, UnitType, o);
-            t.Key2 = Pick(t.Key2, Key2, o);
-            t.Data2 = Pick(t.Data2, Data2, o);
-            t.DefaultResult = Pick(t.DefaultResult, DefaultResult, o);
-            t.DefaultRemark = Pick(t.DefaultRemark, DefaultRemark, o);
-            t.URL = Pick(t.URL, URL, o);
-            t.URLContent = Pick(t.URLContent, URLContent, o);
-            t.URLTemplate = Pick(t.URLTemplate, URLTemplate, o);
-            t.URLTemplateContent = Pick(t.URLTemplateContent, URLTemplateContent, o);
-            t.FinishRage = Pick(t.FinishRage, FinishRage, o);
-            t.BackTo = Pick(t.BackTo, BackTo, o);
+            t.FlowID = Pick(t.FlowID, FlowID, overwrite);
+            t.ModuleFCode = Pick(t.ModuleFCode, ModuleFCode, overwrite);
+            t.ModuleFName = Pick(t.ModuleFName, ModuleFName, overwrite);
+            t.UnitType = Pick(t.UnitType, UnitType, overwrite);
+            t.Key2 = Pick(t.Key2, Key2, overwrite);
+            t.Data2 = Pick(t.Data2, Data2, overwrite);
+            t.DefaultResult = Pick(t.DefaultResult, DefaultResult, overwrite);
+            t.DefaultRemark = Pick(t.DefaultRemark, DefaultRemark, overwrite);
+            t.URL = Pick(t.URL, URL, overwrite);
+            t.URLContent = Pick(t.URLContent, URLContent, overwrite);
+            t.URLTemplate = Pick(t.URLTemplate, URLTemplate, overwrite);
+            t.URLTemplateContent = Pick(t.URLTemplateContent, URLTemplateContent, overwrite);
+            t.FinishRage = Pick(t.FinishRage, FinishRage, overwrite);
+            t.BackTo = Pick(t.BackTo, BackTo, overwrite);
             t.Temp = t.Temp || Temp;
         }
 

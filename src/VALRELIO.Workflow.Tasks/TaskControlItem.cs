@@ -108,7 +108,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <summary>
         /// Drops the custom attributes copied from a task: an item carries only its own properties.
         /// </summary>
-        public void ClearUnKnowAttribute()
+        public void ClearUnknownAttribute()
         {
             Attributes.Clear();
         }

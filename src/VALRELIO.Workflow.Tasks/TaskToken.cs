@@ -53,9 +53,6 @@ namespace VALRELIO.Workflow.Tasks
             Variables.Add(variable);
         }
 
-        /// <summary>
-        /// The task the token started consumes it: FromTask becomes one of its predecessors.
-        /// </summary>
         internal void CopyTo(Task task, Dictionary<Task, Task> map)
         {
             TaskToken copy = new TaskToken(false) { ID = ID, Owner = Owner, Active = Active };
@@ -65,6 +62,9 @@ namespace VALRELIO.Workflow.Tasks
             copy.Task = task;
         }
 
+        /// <summary>
+        /// The task the token started consumes it: FromTask becomes one of its predecessors.
+        /// </summary>
         public void Consume(Task consumer)
         {
             Consumer = consumer;

@@ -13,7 +13,7 @@ namespace VALRELIO.Workflow.Tests
     using Process = VALRELIO.Workflow.Process.Process;
 
     /// <summary>
-    /// Jobs 11 (multi-instance), 12 (skip) and 19 (free task).
+    /// Multi-instance, skip and free task.
     /// </summary>
     public class MultiInstanceTests
     {

@@ -13,7 +13,7 @@ namespace VALRELIO.Workflow.Tests
 {
     using Process = VALRELIO.Workflow.Process.Process;
 
-    // Job 5: a preview fills the TaskControl tree and changes no task; the tree handed back drives the doing run.
+    // A preview fills the TaskControl tree and changes no task; the tree handed back drives the doing run.
     public class PreviewTests
     {
         private readonly ITestOutputHelper _out;
@@ -44,14 +44,14 @@ namespace VALRELIO.Workflow.Tests
             return item.NextItems.Find(i => i.UnitCode == unit);
         }
 
-        private static string Ex(TaskControlItem item)
+        private static string ExecutorsOf(TaskControlItem item)
         {
             return string.Join(" ", item.Executors.ConvertAll(e => e.ID + (e.Selected ? "*" : "") + (e.Controller ? "^" : "")));
         }
 
         private static string Tree(TaskControlItem item, string indent = "")
         {
-            string s = indent + item.UnitCode + " " + item.Topics + " [" + Ex(item) + "]\n";
+            string s = indent + item.UnitCode + " " + item.Topics + " [" + ExecutorsOf(item) + "]\n";
             item.NextItems.ForEach(n => s += Tree(n, indent + "  "));
             item.Predefineds.ForEach(n => s += Tree(n, indent + "  predefined: "));
             return s;
@@ -88,7 +88,7 @@ namespace VALRELIO.Workflow.Tests
             Assert.Equal("apply", control.UnitCode);
             Assert.Same(review, Assert.Single(control.NextItems));
             Assert.False(string.IsNullOrEmpty(review.Topics));
-            Assert.Equal("u2* u3^ u4", Ex(review));
+            Assert.Equal("u2* u3^ u4", ExecutorsOf(review));
             Assert.Equal("boss", Assert.Single(review.Urgers).ID);
         }
 
@@ -171,7 +171,7 @@ namespace VALRELIO.Workflow.Tests
             pi.LoadFromTask(apply);
             pi.GetUnitInstanceByTask(apply).Signal("change");
 
-            Assert.Equal("u1* u5 u6", Ex(item));
+            Assert.Equal("u1* u5 u6", ExecutorsOf(item));
             Assert.Equal(new[] { "u1" }, Caller.ExecutorIDs(apply));
         }
         [Fact]
@@ -229,8 +229,8 @@ namespace VALRELIO.Workflow.Tests
             // a later preview proposes the stored choice and leaves it as it was
             var next = new TaskControl();
             TaskControlItem review = PreviewNext(PreviewAdvance(process, apply, next), next, "review");
-            Assert.Equal("u3*", Ex(review));
-            Assert.Equal("u3*", Ex(Assert.Single(pi.Task.Prophets)));
+            Assert.Equal("u3*", ExecutorsOf(review));
+            Assert.Equal("u3*", ExecutorsOf(Assert.Single(pi.Task.Prophets)));
 
             pi = Caller.Advance(process, apply, "u1");
             Assert.Equal(new[] { "u3" }, Caller.ExecutorIDs(Assert.Single(Caller.Active(pi))));

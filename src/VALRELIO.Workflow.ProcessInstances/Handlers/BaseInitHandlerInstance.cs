@@ -42,7 +42,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             if (baseTask == null) task.CopyAttributeTo(item);
             else TaskRunTimeEngine.TaskToTaskControlItem(baseTask, item);
 
-            item.ClearUnKnowAttribute();
+            item.ClearUnknownAttribute();
 
         }
 

@@ -35,7 +35,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             
             Task.CopyAttributeTo(item.CC);
             item.CC.Topics = null;
-            item.CC.ClearUnKnowAttribute();
+            item.CC.ClearUnknownAttribute();
             item.CC.Type = TaskType.Task;
             item.CC.Kind = TaskKind.Task;
             item.CC.MessageKind = Tasks.MessageKind.CC;
