@@ -340,7 +340,6 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         private void DoParentSignal(IContext context, string name, object data = null, bool listener = false)
         {
-            List<Node> result = new List<Node>();
             if (ProcessInstance == this)
             {
                 // 根流程

@@ -35,12 +35,12 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         public static Node Node(IContext context=null)
         {
-            Node node1 = TryGetNode();
-            if (node1 == null)
+            Node node = TryGetNode();
+            if (node == null)
             {
                 throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_NODE_IN_CONTEXT);
             }
-            return node1;
+            return node;
         }
 
         #endregion
@@ -88,13 +88,13 @@ namespace VALRELIO.Workflow.ProcessInstances
         }
         public static Unit Unit(IContext context = null)
         {
-            Unit node1 = TryGetUnit(context);
-            if (node1 == null)
+            Unit unit = TryGetUnit(context);
+            if (unit == null)
             {
                 throw new VALRELIOProcessInstanceException(ProcessInstanceErrorCode.NOT_FOUND_NODE_IN_CONTEXT);
             }
 
-            return node1;
+            return unit;
         }
         #endregion
 
@@ -143,9 +143,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             IProcessRepositoryEngine processRepositoryEngine = ProcessRepositoryEngineFactory.CreateInstance();
             
-            Process.Process p = processRepositoryEngine.GetDeployedProcess(code, version);
-
-            return p;
+            return processRepositoryEngine.GetDeployedProcess(code, version);
         }
         #endregion
         public static List<TaskExecutor> GetDefaultUserTaskExecutor()

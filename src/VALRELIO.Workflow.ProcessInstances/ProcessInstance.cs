@@ -331,8 +331,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             String name = handler.GetType().Name;
             if (GetTypes().TryGetValue(name, out type))
             {
-                Object instance = Activator.CreateInstance(type);
-                return (HandlerExecutor)(instance);
+                return (HandlerExecutor)Activator.CreateInstance(type);
             }
             else
             {
@@ -360,8 +359,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             String name = node.GetType().Name;
             if (GetTypes().TryGetValue(name, out type))
             {
-                Object obj = Activator.CreateInstance(type);
-                instance = (NodeInstance)obj;
+                instance = (NodeInstance)Activator.CreateInstance(type);
             }
             else
             {
@@ -487,13 +485,11 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         public UnitInstance TryGetUnitInstanceByTask(Task task)
         {
-            Task task2 = task.GetOwnerTask2();
             return TryGetNodeInstanceByID<UnitInstance>(task.ID, true);
         }
 
         public UnitInstance GetUnitInstanceByTask(Task task)
         {
-            Task task2 = task.GetOwnerTask2();
             return GetNodeInstanceByID<UnitInstance>(task.ID, true);
         }
 
@@ -596,17 +592,17 @@ namespace VALRELIO.Workflow.ProcessInstances
         {
             if (parent.Process == child.Process)
             {
-                Task paren = child.Task.GetParent();
-                if (paren == null)
+                Task parentTask = child.Task.GetParent();
+                if (parentTask == null)
                     return;
-                if (string.IsNullOrEmpty(paren.UnitCode))
+                if (string.IsNullOrEmpty(parentTask.UnitCode))
                 {
                     return;
                 }
 
-                Node paren0 = parent.Process.GetNodeByID<Node>(paren.UnitCode, true);
-                if (paren0 is SubProcess)
-                    child.Node = ((SubProcess)paren0).Range;
+                Node parentNode = parent.Process.GetNodeByID<Node>(parentTask.UnitCode, true);
+                if (parentNode is SubProcess)
+                    child.Node = ((SubProcess)parentNode).Range;
             }
         }
 

@@ -185,12 +185,12 @@ namespace VALRELIO.Workflow.ProcessInstances
         private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<ScriptEngine>();
         private IEntity DoLoadEntity(string name, string id,string key)
         {
-            var _time = logger.BeginWriteTraceLog(LogLevel.Middle, m => m("工作流内部获取实体-开始：[{0}],[{1}]", name, id));
+            var time = logger.BeginWriteTraceLog(LogLevel.Middle, m => m("工作流内部获取实体-开始：[{0}],[{1}]", name, id));
 
             var service = (IBaseEntityService)ServiceFactory.GetService(name);
             var entity = service.GetEntity(long.Parse(id));
 
-            logger.EndWriteTraceLog(_time, LogLevel.Middle, m => m("工作流内部获取实体-结束：[{0}],[{1}]", name, id));
+            logger.EndWriteTraceLog(time, LogLevel.Middle, m => m("工作流内部获取实体-结束：[{0}],[{1}]", name, id));
             WorkflowContextManager.ManagedContext.Set(key, entity);
 
             return entity;
@@ -198,37 +198,37 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         private void DoLoadEntityParameter2(Dictionary<string, object> parameters,string name, string id)
         {
-            string name1 = StringUtils.GetNameOnly(name);
-            string namex = string.Format("{0}.{1}",name1,id);
+            string shortName = StringUtils.GetNameOnly(name);
+            string key = string.Format("{0}.{1}",shortName,id);
 
-            if (parameters.ContainsKey(name1))
+            if (parameters.ContainsKey(shortName))
                 return ;
 
-            if (parameters.ContainsKey(namex))
+            if (parameters.ContainsKey(key))
             {
-                parameters.Add(name1, parameters[namex]);
+                parameters.Add(shortName, parameters[key]);
                 return  ;
             }
 
             if (parameters.ContainsKey(name))
             {
-                parameters.Add(namex, parameters[name]);
-                parameters.Add(name1, parameters[name]);
+                parameters.Add(key, parameters[name]);
+                parameters.Add(shortName, parameters[name]);
                 return  ;
             }
 
-            if (_script.Contains(name1 + "."))
+            if (_script.Contains(shortName + "."))
             {
-                var entity = DoLoadEntity(name, id, namex);
-                parameters.Add(name1, entity);
-                parameters.Add(namex, entity);
-                parameters[name] = parameters[namex];
+                var entity = DoLoadEntity(name, id, key);
+                parameters.Add(shortName, entity);
+                parameters.Add(key, entity);
+                parameters[name] = parameters[key];
 
                 return ;
             }
 
-            if (!_entities.ContainsKey(name1))
-                _entities.Add(name1, string.Format("{0}={1}", name, id));
+            if (!_entities.ContainsKey(shortName))
+                _entities.Add(shortName, string.Format("{0}={1}", name, id));
         }
 
         private void DoLoadEntityParameter3(Dictionary<string, object> parameters, string key1, string data1,string key2, string data2)
@@ -277,8 +277,7 @@ namespace VALRELIO.Workflow.ProcessInstances
           DoLoadEntityParameter(parameters);
           DoLoadMultiInstanceParameter(parameters);
 
-          var result = VALRELIO.Workflow.Scripts.ScriptEngine.CreateScriptContext(parameters); 
-          return result;
+          return VALRELIO.Workflow.Scripts.ScriptEngine.CreateScriptContext(parameters);
         }
 
 
@@ -398,8 +397,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
             this._script = script;
 
-            var result =  VALRELIO.Workflow.Scripts.ScriptEngine.RunScript2<T>(script, this.Context);
-            return result;
+            return VALRELIO.Workflow.Scripts.ScriptEngine.RunScript2<T>(script, this.Context);
         }
 
         public bool RunScriptByBool(string script)

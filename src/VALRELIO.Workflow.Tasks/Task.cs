@@ -208,17 +208,6 @@ namespace VALRELIO.Workflow.Tasks
         }
 
         /// <summary>
-        /// The task that sits in the flow: itself for a process or unit task, else the nearest such ancestor.
-        /// </summary>
-        public Task GetOwnerTask2()
-        {
-            Task t = this;
-            while (t.Kind != TaskKind.Normal && t.Parent != null && t.Parent.Kind != TaskKind.Normal)
-                t = t.Parent;
-            return t;
-        }
-
-        /// <summary>
         /// The first unit task of the flow, reached back along Prevs; inFlow false continues into the parent processes.
         /// </summary>
         public Task GetRootTask(bool inFlow)

@@ -34,18 +34,18 @@ namespace VALRELIO.Workflow.ProcessInstances.Actions
         {
             if (listener is Listener)
             {
-                var listener2 = (Listener) listener;
-                if (listener2.Internal)
+                var nodeListener = (Listener) listener;
+                if (nodeListener.Internal)
                 {
                     base.DoExecute(listener);
                 }
                 else
                 {
-                    if (SmartDoing(listener2.RealAction2))
+                    if (SmartDoing(nodeListener.RealAction2))
                     {
-                        if (listener2.Condition.Enabled)
+                        if (nodeListener.Condition.Enabled)
                         {
-                            var canExecute = _ni.RunScriptByBool(listener2.Condition.Value);
+                            var canExecute = _ni.RunScriptByBool(nodeListener.Condition.Value);
                             if (canExecute)
                                 base.DoExecute(listener);
                             else

@@ -15,16 +15,14 @@ namespace VALRELIO.Workflow.ProcessInstances.Activities
     {
         private Process.Process DoGetProcess(string called)
         {
-            Process.Process p = ProcessContextManager.GetProcess(called, 0);
-            return p;
+            return ProcessContextManager.GetProcess(called, 0);
         }
 
         private string DoGetCalledProcess()
         {
             if (string.IsNullOrEmpty(this.CallActivity.CalledElement.Value)) return null;
 
-            string called = this.RunScriptByString(this.CallActivity.CalledElement.Value);
-            return called;
+            return this.RunScriptByString(this.CallActivity.CalledElement.Value);
         }
 
         private string DoGetDataProcess()
@@ -51,7 +49,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Activities
             if (this._autoComplete)
                 return;
 
-            action.Context.Set("data", data.ToString());
+            action.Context.Set("data", data);
 
             ProcessInstance subProcessInstance = this.ProcessInstance.CreateProcessInstance(null);
             subProcessInstance.Node = this.DoGetProcess(called);

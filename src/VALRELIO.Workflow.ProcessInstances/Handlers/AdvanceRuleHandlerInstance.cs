@@ -65,8 +65,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         }
         private void CheckRule(AdvanceRule rule)
         {
-            AdvanceRule r = rule;
-            if (RunScriptByBool(r.AdvanceCondition))
+            if (RunScriptByBool(rule.AdvanceCondition))
                 return;
             throw new VALRELIOProcessInstanceException(rule.ErrorMessages.GetValue(""));
         }

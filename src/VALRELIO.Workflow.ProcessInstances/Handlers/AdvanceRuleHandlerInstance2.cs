@@ -35,9 +35,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private TaskControlItem DoPredefined3(UnitInstance ui)
         {
-            object obj = ui.Signal("prophet", null);
-
-            return (TaskControlItem)obj;
+            return (TaskControlItem)ui.Signal("prophet", null);
         }
 
         private void DoPredefined(AdvanceRule rule)
@@ -45,18 +43,18 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             for (int i = 0; i < rule.Predefined.Units.Count; i++)
             {
                 Unit unit = rule.Predefined.Units[i];
-                TaskControlItem item1 = TaskControl.TryGetNextByUnit(unit.FullCode);
+                TaskControlItem next = TaskControl.TryGetNextByUnit(unit.FullCode);
 
-                if (item1 != null)
+                if (next != null)
                 {
                     continue;
                 }
                 else if (unit is ITaskRuleSupport)
                 {
-                    TaskControlItem item3 = DoPredefined2(unit);
-                    if (item3 != null)
+                    TaskControlItem predefined = DoPredefined2(unit);
+                    if (predefined != null)
                     {
-                        TaskControl.Predefineds.Add(item3);
+                        TaskControl.Predefineds.Add(predefined);
                     }
                 }
             }
@@ -68,7 +66,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoQuerying()
         {
-            AdvanceRule rule = (AdvanceRule)base.Context.TryGetT<AdvanceRule>("advanceRule", false);
+            AdvanceRule rule = base.Context.TryGetT<AdvanceRule>("advanceRule", false);
 
             if (rule == null)
             {

@@ -78,8 +78,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             }
             defaultRemark = approval.Remark.GetValue("");
             defaultResult = json.Selected;
-            string result = JSONHelper.SerializeToJsonString(json);
-            return result;
+            return JSONHelper.SerializeToJsonString(json);
         }
 
         

@@ -11,10 +11,9 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
     {
         private MultiInstanceObject TryGetMIObject()
         {
-            MultiInstanceObject obj = Context.TryGetT<MultiInstanceObject>(
+            return Context.TryGetT<MultiInstanceObject>(
                 string.Format("{0}.MIObjct", NodeInstance.Node.FullCode)
                 );
-            return obj;
         }
 
         private TaskControlItem DoGetMIGroupTaskControlItem(TaskControlItem item)
@@ -86,7 +85,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoQuerying()
         {
-            TaskControlItem item = CreateTaskControlItem(Task);
+            CreateTaskControlItem(Task);
             DoCopyTaskControlItemToStart();
         }
 

@@ -18,14 +18,13 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
 		protected override void DoQueryingByRule(Rule rule)
 		{
-			UnitInstance ui = this.UnitInstance;
 			VALRELIO.Workflow.Tasks.TaskControlItem item = this.TaskControlItem;
             ForkRule fRule = (ForkRule)rule;
 			int i;
 
 			for (i = 0; i < fRule.Flows.Count; i++)
 			{
-				ForkFlow s = (ForkFlow)fRule.Flows[i];
+				ForkFlow s = fRule.Flows[i];
                 item.MustSelectUnits.Add(s.Unit.FullCode);
 			}
 		}
@@ -36,7 +35,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         public Gateway Gateway
         {
-            get { return (Gateway)this.UnitInstance.Unit as Gateway; }
+            get { return (Gateway)this.UnitInstance.Unit; }
         }
 	}
 }

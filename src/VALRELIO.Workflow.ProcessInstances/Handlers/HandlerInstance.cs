@@ -128,10 +128,10 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 			if (string.IsNullOrEmpty(expr))
 				return null;
 			//去掉严重的callback中的信息
-			string temp = expr.Replace("'+data" , Task.Data1);
-			string k2 = temp.Replace("'", "");
-			if (temp.Length - k2.Length == 1)
-				return k2;
+			string url = expr.Replace("'+data" , Task.Data1);
+			string unquoted = url.Replace("'", "");
+			if (url.Length - unquoted.Length == 1)
+				return unquoted;
 			return RunScriptByString(expr);
 		}
 		public string RunScriptByUI(Expression expr)

@@ -83,7 +83,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         public Gateway Gateway
         {
-            get { return (Gateway)this.UnitInstance.Unit as Gateway; }
+            get { return (Gateway)this.UnitInstance.Unit; }
         }
 	}
 }

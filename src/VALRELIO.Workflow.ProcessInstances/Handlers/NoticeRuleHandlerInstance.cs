@@ -32,9 +32,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private void DoDoingByTaskControl(NoticeRule rule)
         {
-            NoticeRule ownerRule = rule;
-
-            if (string.IsNullOrEmpty(ownerRule.ExecutorExpression) && string.IsNullOrEmpty(ownerRule.ExecutorRangeExpression))
+            if (string.IsNullOrEmpty(rule.ExecutorExpression) && string.IsNullOrEmpty(rule.ExecutorRangeExpression))
                 return;
 
             TaskControlItem item = this.CreateTaskControlItem(rule);

@@ -41,7 +41,6 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         private TaskControlItem DoPropUnit(NodeInstance ni)
         {
             TaskControlItem item = new TaskControlItem();
-            Task task = ((ITaskSupport)ni).Task;
             DoPropUnit2(ni, ((ITaskRuleSupport)ni.Node).GetTaskRuleHandler(), item);
             return item;
         }

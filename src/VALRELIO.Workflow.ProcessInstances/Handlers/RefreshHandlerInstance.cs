@@ -84,7 +84,6 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoDoing()
         {
-            NodeInstance ni = this.NodeInstance;
             DoRefreshProcessInstance(this.ProcessInstance);
         }
 

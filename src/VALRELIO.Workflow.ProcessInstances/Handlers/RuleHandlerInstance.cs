@@ -292,8 +292,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 				return null;
 			if (string.IsNullOrEmpty(task.TipsMode))
 			{
-				string mode2 = RunScriptByString(mode);
-				task.TipsMode = mode2;
+				task.TipsMode = RunScriptByString(mode);
 				return null;
 			}
 			return null;

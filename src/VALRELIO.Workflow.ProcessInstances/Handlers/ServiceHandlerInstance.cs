@@ -120,20 +120,17 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         private object DoEntityService(List<Object> parameters)
         {
             IGenericServiceInvoker invoker = ServiceFactory.GetServiceInvoker(this.Service.ServiceName);
-            object result = invoker.Invoke(this.Service.MethodName, parameters.ToArray());
-            return result;
+            return invoker.Invoke(this.Service.MethodName, parameters.ToArray());
         }
 
         private object DoWebService(List<Object> parameters)
         {
-            object result = ServiceHandlerInstance.InvokeWebService(this.Service.ServiceName, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
-            return result;
+            return ServiceHandlerInstance.InvokeWebService(this.Service.ServiceName, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
 
         }
         private object DoDllService(List<Object> parameters)
         {
-            object result = ServiceHandlerInstance.InvokeDllService(this.Service.ServiceName, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
-            return result;
+            return ServiceHandlerInstance.InvokeDllService(this.Service.ServiceName, this.Service.MemberName, this.Service.Parameters.ToArray(), parameters.ToArray());
         }
         #endregion
 

@@ -34,9 +34,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private TaskControlItem DoPredefined3(UnitInstance ui)
         {
-            object obj = ui.Signal("prophet", null);
-
-            return (TaskControlItem)obj;
+            return (TaskControlItem)ui.Signal("prophet", null);
         }
 
         private void DoPredefined(StartRule rule)
@@ -44,17 +42,17 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             for (int i = 0; i < rule.Predefined.Units.Count; i++)
             {
                 Unit unit = rule.Predefined.Units[i];
-                TaskControlItem item1 = TaskControl.TryGetNextByUnit(unit.FullCode);
-                if (item1 != null)
+                TaskControlItem next = TaskControl.TryGetNextByUnit(unit.FullCode);
+                if (next != null)
                 {
                     continue;
                 }
                 else if (unit is ITaskRuleSupport)
                 {
-                    TaskControlItem item3 = DoPredefined2(unit);
-                    if (item3 != null)
+                    TaskControlItem predefined = DoPredefined2(unit);
+                    if (predefined != null)
                     {
-                        TaskControl.Predefineds.Add(item3);
+                        TaskControl.Predefineds.Add(predefined);
                     }
                 }
             }
@@ -63,7 +61,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         protected override void DoQuerying()
         {
-            StartRule rule = (StartRule)base.Context.TryGetT<StartRule>("startRule", false);
+            StartRule rule = base.Context.TryGetT<StartRule>("startRule", false);
 
             if (rule == null)
             {

@@ -54,12 +54,12 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 }
                 else
                 {
-                    Task ttt = task.TryGetPrevTaskByID(task.AdvanceTo);
+                    Task advanceTo = task.TryGetPrevTaskByID(task.AdvanceTo);
 
-                    if (ttt == null)
+                    if (advanceTo == null)
                     {
                         item.AdvanceTo = task.ID;
-                    }else if (ttt.Status == TaskStatus.Advanced)
+                    }else if (advanceTo.Status == TaskStatus.Advanced)
                     {
                         item.AdvanceTo = task.AdvanceTo;
                     }

@@ -36,7 +36,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 return;
             }
 
-            TaskControlItem item = CreateTaskControlItem(triggerRule);
+            CreateTaskControlItem(triggerRule);
         }
 
         protected override void DoDoingByRule(Rule rule)
@@ -72,7 +72,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
         private void DoDoingByTaskControl(TriggerRule rule)
         {
-            Task task = (Task)base.Context.GetT<Task>("task", false);
+            Task task = base.Context.GetT<Task>("task", false);
             if (rule == null)
             {
                 task.Waited(null, null);

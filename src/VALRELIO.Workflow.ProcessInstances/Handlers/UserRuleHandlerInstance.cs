@@ -218,15 +218,15 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
 
             for (int i = 0; i < prev.Nexts.Count; i++)
             {
-                Task tto = prev.Nexts[i];
-                if (tto == task)
+                Task sibling = prev.Nexts[i];
+                if (sibling == task)
                     continue;
 
-                if (tto.IsNew && task.UnitFCode.Equals(tto.UnitFCode))
+                if (sibling.IsNew && task.UnitFCode.Equals(sibling.UnitFCode))
                 {//同级并且没有处理过
-                    if (task.Type.Equals(tto.Type) && task.Kind.Equals(tto.Kind)
-                        && string.IsNullOrEmpty(tto.URL))
-                        DoApplyToChildren(task, tto);
+                    if (task.Type.Equals(sibling.Type) && task.Kind.Equals(sibling.Kind)
+                        && string.IsNullOrEmpty(sibling.URL))
+                        DoApplyToChildren(task, sibling);
                 }
             }
         }

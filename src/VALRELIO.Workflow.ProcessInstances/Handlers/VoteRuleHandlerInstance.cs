@@ -148,8 +148,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             }
 
             selected = vjo.Selected;
-            string s = JSONHelper.SerializeToJsonString(vjo);
-            return s;
+            return JSONHelper.SerializeToJsonString(vjo);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Tasks
 {
     public class ApprovalTaskInstance : UserTaskInstance
     {
-        public VALRELIO.Workflow.Process.Tasks.ApprovalTask UserTask
+        public VALRELIO.Workflow.Process.Tasks.ApprovalTask ApprovalTask
         {
             get
             {

@@ -38,21 +38,21 @@ namespace VALRELIO.Workflow.ProcessInstances.Tasks
                 if (!(inst is UnitInstance))
                     continue;
 
-                var unitins = (UnitInstance)inst;
+                var unitInstance = (UnitInstance)inst;
                 if (code.Contains(inst.Node.Code))
                 {
-                    if (unitins == this)
+                    if (unitInstance == this)
                     {
                         continue;
                     }
 
                     if (active)
                     {
-                        if (unitins.Active)
-                            unitInstances.Add(unitins);
+                        if (unitInstance.Active)
+                            unitInstances.Add(unitInstance);
                     }
                     else
-                        unitInstances.Add(unitins);
+                        unitInstances.Add(unitInstance);
                 }
 
             }
@@ -61,14 +61,14 @@ namespace VALRELIO.Workflow.ProcessInstances.Tasks
 
         private void CancelSame()
         {
-            List<NodeInstance> unitInss = this.ProcessInstance.GetNodeInstancesByNode(this.Node);
-            for (int i = 0; i < unitInss.Count; i++)
+            List<NodeInstance> nodeInstances = this.ProcessInstance.GetNodeInstancesByNode(this.Node);
+            for (int i = 0; i < nodeInstances.Count; i++)
             {
-                var unitIns = (UnitInstance)unitInss[i];
-                if (unitIns.Active )
+                var unitInstance = (UnitInstance)nodeInstances[i];
+                if (unitInstance.Active )
                 {
-                    if (unitIns != this)
-                        TaskContextManager.TaskRunTimeEngine().Cancel(unitIns.Task);
+                    if (unitInstance != this)
+                        TaskContextManager.TaskRunTimeEngine().Cancel(unitInstance.Task);
                 }
             }
         }
