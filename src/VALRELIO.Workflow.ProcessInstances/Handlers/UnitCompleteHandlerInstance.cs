@@ -12,21 +12,6 @@ using actions = VALRELIO.Workflow.Process.Actions.Action;
 
 namespace VALRELIO.Workflow.ProcessInstances.Handlers
 {
-	public class UnitComplete2HandlerInstance : HandlerInstance
-	{
-        #region Execute
-        protected override void DoQuerying()
-        {
-
-        }
-
-        protected override void DoDoing()
-        {
-        } 
-        #endregion
-     
-    }
-
     public class UnitCompleteHandlerInstance : HandlerInstance
     {
         protected override void DoQuerying()
