@@ -8,7 +8,7 @@ namespace VALRELIO.Workflow.Common
     public class VALRELIOWorkflowException : Exception
     {
         public VALRELIOWorkflowException(string errorCode, params object[] parameters)
-            : this((Exception)null, errorCode, parameters)
+            : this(null, errorCode, parameters)
         {
         }
 

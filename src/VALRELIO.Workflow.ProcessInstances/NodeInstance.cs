@@ -306,7 +306,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         private void GetListener(string name, Node node, List<IListener> listeners)
         {
             for (int i = 0; i < node.Listeners.Count; i++)
-                if (((VALRELIO.Workflow.Common.Actions.Listener)node.Listeners[i]).Action.Equals(name))
+                if (node.Listeners[i].Action.Equals(name))
                     listeners.Add(node.Listeners[i]);
         }
 

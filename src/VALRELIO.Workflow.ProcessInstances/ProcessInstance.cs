@@ -134,7 +134,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             if (Node is ProcessNodeContainer)
                 return (Node as ProcessNodeContainer).StartEvent;
             else
-                return (Node.Process as ProcessNodeContainer).StartEvent;
+                return Node.Process.StartEvent;
         }
 
         protected override void DoStart(NodeInstanceAction action)
@@ -578,8 +578,7 @@ namespace VALRELIO.Workflow.ProcessInstances
             };
 
             Unit unit = this.Process.GetUnitByID(task.UnitCode, true);
-            UnitInstance instance = CreateUnitInstance(unit, dgt);
-            return instance;
+            return CreateUnitInstance(unit, dgt);
         }
 
         public virtual ProcessInstance CreateProcessInstance(VALRELIO.Workflow.Process.Process process = null)
@@ -676,14 +675,13 @@ namespace VALRELIO.Workflow.ProcessInstances
             _task = flowTask;
 
             Task task;
-            UnitInstance instance;
             for (int i = 0; i < _task.Children.Count; i++)
             {
                 task = flowTask.Children[i];
                 if (string.IsNullOrEmpty(task.UnitCode))
                     continue;
 
-                instance = CreateUnitInstanceByTask(task);
+                CreateUnitInstanceByTask(task);
                 if (child)
                     DoLoadChildProcessInstance(task);
             }

@@ -397,8 +397,7 @@ namespace VALRELIO.Workflow.ProcessInstances
 
         protected virtual List<UnitInstance> GetParallelUnitInstances(bool active = true)
         {
-            List<UnitInstance> result = new List<UnitInstance>();
-            return result;
+            return new List<UnitInstance>();
         }
 
         /// <summary>

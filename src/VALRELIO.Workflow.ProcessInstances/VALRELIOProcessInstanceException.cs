@@ -11,7 +11,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         private const string PREFIX = "PROCESSINSTANCE";
 
         public VALRELIOProcessInstanceException(string errorCode)
-            : base(errorCode, (object[])null)
+            : base(errorCode, null)
         {
         }
 
@@ -21,7 +21,7 @@ namespace VALRELIO.Workflow.ProcessInstances
         }
 
         public VALRELIOProcessInstanceException(Exception innerException, string errorCode)
-            : base(innerException, errorCode, (object[])null)
+            : base(innerException, errorCode, null)
         {
         }
 

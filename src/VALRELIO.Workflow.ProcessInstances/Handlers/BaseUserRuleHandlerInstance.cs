@@ -98,8 +98,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
         }
         protected virtual string DoGetDefaultTips(BaseUserRule rule)
         {
-            string tips = RunScriptByString(rule.Tips);
-            return tips;
+            return RunScriptByString(rule.Tips);
         }
         protected virtual void RuleToTaskControlItem(BaseUserRule rule, TaskControlItem item)
         {
@@ -108,8 +107,7 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
             item.Content = RunScriptByString(rule.Content);
             if (item.Priority == 0) item.Priority = RunScriptByInt(rule.Priority);
             item.ExecutorCount = rule.ExecutorCount;
-            string tips = DoGetDefaultTips(rule);
-            item.TipsMode = tips;
+            item.TipsMode = DoGetDefaultTips(rule);
 
             ExecutorToTaskControlItem(rule, item);
         }

@@ -59,15 +59,12 @@ namespace VALRELIO.Workflow.ProcessInstances.Handlers
                 return null;
             }
             TaskControlItem item = this.NodeTaskControlItem;
-            List<Node> nodes = TaskControlItemsToNodes(item.Nexts);
-
-            return nodes;
+            return TaskControlItemsToNodes(item.Nexts);
         }
 
         private List<NodeInstance> GetToNodeInstanceInTaskControl()
         {
-            List<NodeInstance> nis = new List<NodeInstance>();
-            return nis;
+            return new List<NodeInstance>();
         }
 
         private List<Node> GetOutNodesInTaskControl()
